@@ -1,0 +1,6 @@
+using Renmeza.Torridon.Devices;
+using ftd2xx;
+
+namespace Renmeza.Torridon.Devices
+{
+}

@@ -1,0 +1,6 @@
+using Renmeza.Torridon.BinaryCommands;
+using Renmeza.Support.Progress;
+
+namespace Renmeza.Torridon.Terminal
+{
+}

@@ -1,0 +1,3 @@
+namespace Torridon_Updater_2
+{
+}
