@@ -44,18 +44,18 @@ namespace TestMonkey
         {
             this.mControllerClass = Controller;
             Module = Mod;
-            // Mod.Device.DeviceTarget is only read for a live module; a demo module gets NOTFOUND
+            // Mod.Device.DeviceTarget is only read for a live module; a demo module gets None
             // as its connection type.
             if (Mod.DemoMode == false)
                 mCommunicationMethod = Mod.Device.DeviceTarget.DeviceComms;
             else
-                mCommunicationMethod = EnumeratedDeviceTarget.CommsType.NOTFOUND;
-            // Only a MODULE_SERIAL connection goes through a parent device, so ParentDevice is
-            // only dereferenced on that path. A demo module always gets NOTFOUND here too.
-            if(mCommunicationMethod == EnumeratedDeviceTarget.CommsType.MODULE_SERIAL)
+                mCommunicationMethod = EnumeratedDeviceTarget.CommsType.None;
+            // Only an ArrayController connection goes through a parent device, so ParentDevice is
+            // only dereferenced on that path. A demo module always gets None here too.
+            if(mCommunicationMethod == EnumeratedDeviceTarget.CommsType.ArrayController)
                 mParentCommunicationMethod = Mod.Device.ParentDevice.DeviceTarget.DeviceComms;
             else
-                mParentCommunicationMethod = EnumeratedDeviceTarget.CommsType.NOTFOUND;
+                mParentCommunicationMethod = EnumeratedDeviceTarget.CommsType.None;
 
             this.mFormClosing = false;
             this.mConnected = false;

@@ -124,12 +124,12 @@ namespace TestMonkey
                 mNotifyApp.Visible = false;
                 mNotifyApp.BalloonTipClicked += new EventHandler(mNotifyModUpdate_BalloonTipClicked);
 
-                // The config folder is the executable's folder plus "\Config\". Example:
-                // "...\bin\App.exe" gives "...\bin\Config\", with the trailing backslash kept.
+                // The config folder is the executable's folder plus "Config", with the trailing
+                // separator kept. Example: "...\bin\App.exe" gives "...\bin\Config\".
                 String ExeLocation = Assembly.GetExecutingAssembly().Location;
-                Int32 LastSlash = ExeLocation.LastIndexOf('\\');
+                Int32 LastSlash = ExeLocation.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                 ExeLocation = ExeLocation.Substring(0, LastSlash);
-                ExeLocation += "\\Config\\";
+                ExeLocation += System.IO.Path.DirectorySeparatorChar + "Config" + System.IO.Path.DirectorySeparatorChar;
                 this.mConfigFilePath = ExeLocation;
 
                 //Initialize the debug log file
@@ -898,7 +898,7 @@ namespace TestMonkey
             // With access control enabled, a standalone module reached over Ethernet is registered
             // with the server through its parent first. A refused registration returns without
             // opening anything.
-            if (ExternalAccessControl.isAccessControlEnabled() && Device.ConnectionType == Device_ConnectionType.Standalone && Device.ParentDevice.DeviceTarget.EthernetPath != null)
+            if (ExternalAccessControl.isAccessControlEnabled() && Device.ConnectionType == Device_ConnectionType.ArrayController && Device.ParentDevice.DeviceTarget.EthernetPath != null)
             { 
                 SyncSplash splashScreen = new SyncSplash(new System.Drawing.Point(Screen.PrimaryScreen.Bounds.Width / 2, Screen.PrimaryScreen.Bounds.Height / 2));
                 splashScreen.Show();
@@ -936,7 +936,7 @@ namespace TestMonkey
                 }
 
                 //Dont allow connection to a device in Boot mode
-                if (Device.DeviceMode == Device_Mode.Bootloader)
+                if (Device.DeviceMode == Device_Mode.BootloaderMode)
                 {
                     MessageBox.Show("TestMonkey desn't support connection to Modules in Bootloader mode.\n\nPut " +
                         Device.IdentityInfo.PrimarySerialNumber + " back into Run Mode and try again", "Unable to connect to Module in Booload Mode", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -984,7 +984,7 @@ namespace TestMonkey
                 }
 
                 //Dont allow connection to a device in Boot mode
-                if (Device.DeviceMode == Device_Mode.Bootloader)
+                if (Device.DeviceMode == Device_Mode.BootloaderMode)
                 {
                     MessageBox.Show("Test Monkey does not allow connections to Modules in Bootload mode", "Module in Bootload Mode", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
@@ -1701,7 +1701,7 @@ namespace TestMonkey
             try
             {
                 //If use wants to close gui
-                if (result == ModuleDisconnectedResult.CloseForm)
+                if (result == ModuleDisconnectedResult.CloseScreen)
                 {
                     this.ChildFormChangeModule(Screen);
                 }
@@ -1724,12 +1724,12 @@ namespace TestMonkey
                     }
                 }
                 //User wants to switch to demo mode
-                else if (result == ModuleDisconnectedResult.SwitchToDemo)
+                else if (result == ModuleDisconnectedResult.WorkOffline)
                 {
                     Screen.SwitchToDemoMode();
                 }
                 //User has selected wait mode.
-                else if (result == ModuleDisconnectedResult.Wait)
+                else if (result == ModuleDisconnectedResult.CancelScan)
                 {
                     // Ends a reconnect loop running in TryToReconnect on its next check.
                     mCancelScan = true;
@@ -1924,7 +1924,7 @@ namespace TestMonkey
             try
             {
                 strExeFilePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                strExeFilePath =  System.IO.Path.Combine(strExeFilePath, "Utils\\Torridon Terminal.exe");
+                strExeFilePath =  System.IO.Path.Combine(strExeFilePath, "Utils", "Torridon Terminal.exe");
                 System.Diagnostics.Process.Start(strExeFilePath);
             }
             catch (System.ComponentModel.Win32Exception)
@@ -1945,7 +1945,7 @@ namespace TestMonkey
             try
             {
                 strExeFilePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                strExeFilePath = System.IO.Path.Combine(strExeFilePath, "Utils\\Torridon Updater.exe");
+                strExeFilePath = System.IO.Path.Combine(strExeFilePath, "Utils", "Torridon Updater.exe");
                 System.Diagnostics.Process.Start(strExeFilePath);
             }
             catch (System.ComponentModel.Win32Exception)

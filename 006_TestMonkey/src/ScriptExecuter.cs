@@ -914,7 +914,7 @@ namespace TestMonkey
             string TCLine;
 
             // Demo devices never execute steps.
-            if (mDevice.ConnectionType != Device_ConnectionType.DEMO)
+            if (mDevice.ConnectionType != Device_ConnectionType.None)
             {
 
                 if ((mScriptExecuteLine >= 0) && (mScriptExecuteLine < rtbScript.Lines.Length) && (rtbScript.Lines.Length > 0))
@@ -945,7 +945,7 @@ namespace TestMonkey
         {
             string TCLine;
 
-            if (mDevice.ConnectionType != Device_ConnectionType.DEMO)
+            if (mDevice.ConnectionType != Device_ConnectionType.None)
             {
                 //Exit if there are no lines
                 if ((mScriptExecuteLine >= 0) && (mScriptExecuteLine < rtbScript.Lines.Length) && (rtbScript.Lines.Length > 0))
@@ -1005,7 +1005,7 @@ namespace TestMonkey
 
         private void bRun_Click(object sender, EventArgs e)
         {
-            if (mDevice.ConnectionType != Device_ConnectionType.DEMO)
+            if (mDevice.ConnectionType != Device_ConnectionType.None)
             {
                 if (rtbScript.Lines.Length == 0)
                 {
