@@ -206,14 +206,14 @@ namespace Renmeza.Torridon.Controls
 		{
 			get
 			{
-				return new TimeValue((double)mTime, TimeUnit.NanoSeconds);
+				return new TimeValue((double)mTime, TimeUnit.nS);
 			}
 
 			set
 			{
 				// The value is clamped into range, and setting it in code never raises
 				// TimeChanged.
-				mTime = value.ToLongTime(TimeUnit.NanoSeconds);
+				mTime = value.ToLongTime(TimeUnit.nS);
 				if (mTime < mMinimum)
 				{
 					mTime = mMinimum;
@@ -230,12 +230,12 @@ namespace Renmeza.Torridon.Controls
 		{
 			get
 			{
-				return new TimeValue((double)mMaximim, TimeUnit.NanoSeconds);
+				return new TimeValue((double)mMaximim, TimeUnit.nS);
 			}
 
 			set
 			{
-				mMaximim = value.ToLongTime(TimeUnit.NanoSeconds);
+				mMaximim = value.ToLongTime(TimeUnit.nS);
 			}
 		}
 
@@ -243,12 +243,12 @@ namespace Renmeza.Torridon.Controls
 		{
 			get
 			{
-				return new TimeValue((double)mMinimum, TimeUnit.NanoSeconds);
+				return new TimeValue((double)mMinimum, TimeUnit.nS);
 			}
 
 			set
 			{
-				mMinimum = value.ToLongTime(TimeUnit.NanoSeconds);
+				mMinimum = value.ToLongTime(TimeUnit.nS);
 				if (mTime < mMinimum)
 				{
 					mTime = mMinimum;

@@ -110,9 +110,9 @@ namespace Renmeza.Torridon.Controls {
             this.mAtActionPoint = MouseAction.None;
             this.DragStarted = null;
             this.DragComplete = null;
-            mBaseDelayUnit = Renmeza.Torridon.Helpers.TimeUnit.MicroSecond;
-            mBaseBounceLenUnit = Renmeza.Torridon.Helpers.TimeUnit.MicroSecond;
-            mBaseBouncePerUnit = Renmeza.Torridon.Helpers.TimeUnit.NanoSecond;
+            mBaseDelayUnit = Renmeza.Torridon.Helpers.TimeUnit.uS;
+            mBaseBounceLenUnit = Renmeza.Torridon.Helpers.TimeUnit.uS;
+            mBaseBouncePerUnit = Renmeza.Torridon.Helpers.TimeUnit.nS;
 
             // The designer leaves the value at 1, so this change also fires ZoomH_ValueChanged.
             this.ZoomH.Value = 0;
@@ -529,9 +529,9 @@ namespace Renmeza.Torridon.Controls {
             LnPen = new Pen(LineColor, 1);
 
             if (Source.Enabled) {
-                if (Source.PinBounceMode == TimingSource.BouncePatternType.Fixed) //Fixed
+                if (Source.PinBounceMode == TimingSource.BouncePatternType.None) //No bounce, one fixed switch
               {
-                    TransStart = Source.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                    TransStart = Source.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
 
                     // A switch before the view start means the whole visible span is already high.
                     // A switch after the view end means it is still low throughout.
@@ -559,8 +559,8 @@ namespace Renmeza.Torridon.Controls {
                 else if (Source.PinBounceMode == TimingSource.BouncePatternType.Simple) {
                     //Simple bounce pattern
 
-                    TransStart = Source.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
-                    TransStop = Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                    TransStart = Source.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
+                    TransStop = Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
 
                     if ((TransStart + TransStop) < StartTime) {
                         mGdi.DrawLine(LnPen, 0, 90, CanvasWidth, 90);
@@ -584,10 +584,10 @@ namespace Renmeza.Torridon.Controls {
                     // The duty cycle is a percentage of the period. For example, a 1000 ns period
                     // at 30 gives 300 ns at the 90 level and 700 ns at the 10 level per cycle, and
                     // the 90 level starts right at the initial delay.
-                    LowTime = Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond) * Source.BounceDutyCycle / 100;
-                    HighTime = Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond) - LowTime;
+                    LowTime = Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS) * Source.BounceDutyCycle / 100;
+                    HighTime = Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS) - LowTime;
 
-                    StopTime = TransStart + Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                    StopTime = TransStart + Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
                     mGdi.DrawLine(LnPen, 0, 10, X1, 10);
                     Exit = false;
 
@@ -663,8 +663,8 @@ namespace Renmeza.Torridon.Controls {
                 else if (Source.PinBounceMode == TimingSource.BouncePatternType.User) {
                     //Custom bounce pattern
 
-                    TransStart = Source.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
-                    TransStop = Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                    TransStart = Source.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
+                    TransStop = Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
 
                     if ((TransStart + TransStop) < StartTime) {
                         mGdi.DrawLine(LnPen, 0, 90, CanvasWidth, 90);
@@ -687,9 +687,9 @@ namespace Renmeza.Torridon.Controls {
                     // Every pattern entry lasts half the period, so 1000 ns gives 500 ns per
                     // entry. The pattern is walked once from the initial delay, and entries that
                     // start after the bounce end or the view end are clamped to zero length.
-                    HighTime = Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond) / 2;
+                    HighTime = Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS) / 2;
 
-                    StopTime = TransStart + Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                    StopTime = TransStart + Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
                     mGdi.DrawLine(LnPen, 0, 10, X1, 10);
                     Exit = false;
 
@@ -804,23 +804,23 @@ namespace Renmeza.Torridon.Controls {
 
             if (Source.Enabled) {
                 TimeA = 0;
-                TransStart = (int)Source.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                TransStart = (int)Source.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
 
                 mGdi.DrawLine(LnPen, TimeA, 10, TransStart, 10);
 
                 if (Source.PinBounceMode == TimingSource.BouncePatternType.Simple) {
                     //Simple bounce pattern
-                    TransStop = TransStart + Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                    TransStop = TransStart + Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
 
                     int LowTime;
                     int HighTime;
-                    LowTime = (int)(Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond) / 100f * Source.BounceDutyCycle);
+                    LowTime = (int)(Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS) / 100f * Source.BounceDutyCycle);
 
                     if ((LowTime == 0) && (Source.BounceDutyCycle > 0)) {
                         LowTime = 1;
                     }
 
-                    HighTime = (int)(Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond) - LowTime);
+                    HighTime = (int)(Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS) - LowTime);
 
                     if (LowTime == 0) {
                         mGdi.DrawLine(LnPen, TransStart, 10, TransStop, 10);
@@ -862,10 +862,10 @@ namespace Renmeza.Torridon.Controls {
                 else if (Source.PinBounceMode == TimingSource.BouncePatternType.User) {
                     //User bounce pattern...
 
-                    TransStop = TransStart + Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                    TransStop = TransStart + Source.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
 
                     int HighTime;
-                    HighTime = (int)(Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond) / 2);
+                    HighTime = (int)(Source.BouncePeriod.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS) / 2);
 
                     int TransStep = HighTime;
                     int PatternPos = 0;
@@ -969,7 +969,7 @@ namespace Renmeza.Torridon.Controls {
 
 
         private void ShowTimeText() {
-            mtbTime.Time = new Helpers.TimeValue(mXStart, Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+            mtbTime.Time = new Helpers.TimeValue(mXStart, Renmeza.Torridon.Helpers.TimeUnit.nS);
         }
 
 
@@ -1037,7 +1037,7 @@ namespace Renmeza.Torridon.Controls {
                     //Work out a good scale to work with
                     if (mSources != null) {
                         foreach (TimingSource S in mSources) {
-                            long SourceMax = S.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond) + S.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.NanoSecond);
+                            long SourceMax = S.InitialDelay.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS) + S.BounceLength.ToLongTime(Renmeza.Torridon.Helpers.TimeUnit.nS);
 
                             if (SourceMax > StopTimeMax) {
                                 StopTimeMax = SourceMax;
@@ -1184,19 +1184,19 @@ namespace Renmeza.Torridon.Controls {
                         N = 0;
                     }
 
-                    mSources[mDragPoint.Source].InitialDelay.SetTime(N, Helpers.TimeUnit.NanoSecond);
+                    mSources[mDragPoint.Source].InitialDelay.SetTime(N, Helpers.TimeUnit.nS);
                     this.Refresh();
                 }
                 else if (mDragPoint.Type == DragPointType.BounceLength) {
                     // The bounce end is dragged as an absolute time. The length is that time minus
                     // the delay, clamped at zero.
-                    long N = MousePoint.X - (int)mSources[mDragPoint.Source].InitialDelay.ToLongTime(Helpers.TimeUnit.NanoSecond);
+                    long N = MousePoint.X - (int)mSources[mDragPoint.Source].InitialDelay.ToLongTime(Helpers.TimeUnit.nS);
 
                     if (N < 0) {
                         N = 0;
                     }
 
-                    mSources[mDragPoint.Source].BounceLength.SetTime(N, Helpers.TimeUnit.NanoSecond);
+                    mSources[mDragPoint.Source].BounceLength.SetTime(N, Helpers.TimeUnit.nS);
                     this.Refresh();
                 }
             }
@@ -1247,13 +1247,13 @@ namespace Renmeza.Torridon.Controls {
 
                 TolT = (int)(Tolerance * Scale);
 
-                if (Math.Abs(mSources[Source].InitialDelay.ToPreciseTime(Helpers.TimeUnit.NanoSecond) - XTime) <= TolT) {
+                if (Math.Abs(mSources[Source].InitialDelay.ToPreciseTime(Helpers.TimeUnit.nS) - XTime) <= TolT) {
                     Result = new DragDetails();
                     Result.Source = Source;
                     Result.Type = DragPointType.InitialDelay;
                 }
-                else if (mSources[Source].PinBounceMode != TimingSource.BouncePatternType.Fixed) {
-                    if (Math.Abs(mSources[Source].InitialDelay.ToLongTime(Helpers.TimeUnit.NanoSecond) + mSources[Source].BounceLength.ToLongTime(Helpers.TimeUnit.NanoSecond) - XTime) <= TolT) {
+                else if (mSources[Source].PinBounceMode != TimingSource.BouncePatternType.None) {
+                    if (Math.Abs(mSources[Source].InitialDelay.ToLongTime(Helpers.TimeUnit.nS) + mSources[Source].BounceLength.ToLongTime(Helpers.TimeUnit.nS) - XTime) <= TolT) {
                         Result = new DragDetails();
                         Result.Source = Source;
                         Result.Type = DragPointType.BounceLength;
@@ -1499,7 +1499,7 @@ namespace Renmeza.Torridon.Controls {
         private void mtbTime_TimeChanged() {
             long Pos;
 
-            Pos = mtbTime.Time.ToLongTime(Helpers.TimeUnit.MicroSecond);
+            Pos = mtbTime.Time.ToLongTime(Helpers.TimeUnit.uS);
 
 
             if (Pos >= 0) {
@@ -1523,7 +1523,7 @@ namespace Renmeza.Torridon.Controls {
                 this.mCurrXmax = 75000000;
 
                 foreach (TimingSource S in mSources) {
-                    long SourceMax = S.InitialDelay.ToLongTime(Helpers.TimeUnit.NanoSecond) + S.BounceLength.ToLongTime(Helpers.TimeUnit.NanoSecond);
+                    long SourceMax = S.InitialDelay.ToLongTime(Helpers.TimeUnit.nS) + S.BounceLength.ToLongTime(Helpers.TimeUnit.nS);
 
                     if (SourceMax > mCurrXmax) {
                         mCurrXmax = SourceMax;

@@ -53,9 +53,9 @@ namespace Renmeza.Torridon.Controls
             comboEnabled.Enabled = false;
             comboMode.Enabled = false;
             comboPattern.Enabled = false;
-            ttbInitialDelay.Time = new TimeValue(0, TimeUnit.pS);
-            ttbLength.Time = new TimeValue(0, TimeUnit.pS);
-            ttbPeriod.Time = new TimeValue(0, TimeUnit.pS);
+            ttbInitialDelay.Time = new TimeValue(0, TimeUnit.nS);
+            ttbLength.Time = new TimeValue(0, TimeUnit.nS);
+            ttbPeriod.Time = new TimeValue(0, TimeUnit.nS);
 
             if (!DesignMode)
                 comboEnabled.SelectedIndex = 0;
@@ -75,9 +75,9 @@ namespace Renmeza.Torridon.Controls
                 comboEnabled.Enabled = false;
                 comboMode.Enabled = false;
                 comboPattern.Enabled = false;
-                ttbInitialDelay.Time = new TimeValue(0, TimeUnit.pS);
-                ttbLength.Time = new TimeValue(0, TimeUnit.pS);
-                ttbPeriod.Time = new TimeValue(0, TimeUnit.pS);
+                ttbInitialDelay.Time = new TimeValue(0, TimeUnit.nS);
+                ttbLength.Time = new TimeValue(0, TimeUnit.nS);
+                ttbPeriod.Time = new TimeValue(0, TimeUnit.nS);
                 comboEnabled.SelectedIndex = 0;
                 comboMode.Items.Clear();
             }
@@ -502,7 +502,7 @@ namespace Renmeza.Torridon.Controls
             // 
             ttbPeriod.Location = new System.Drawing.Point(77, 62);
             ttbPeriod.Maximum = new TimeValue(double.MaxValue, TimeUnit.S);
-            ttbPeriod.Minimum = new TimeValue(100D, TimeUnit.pS);
+            ttbPeriod.Minimum = new TimeValue(0.1D, TimeUnit.nS);
             ttbPeriod.Name = "ttbPeriod";
             ttbPeriod.Size = new System.Drawing.Size(86, 20);
             ttbPeriod.TabIndex = 10;
@@ -514,12 +514,12 @@ namespace Renmeza.Torridon.Controls
             // 
             ttbLength.Location = new System.Drawing.Point(77, 40);
             ttbLength.Maximum = new TimeValue(double.MaxValue, TimeUnit.S);
-            ttbLength.Minimum = new TimeValue(0D, TimeUnit.pS);
+            ttbLength.Minimum = new TimeValue(0D, TimeUnit.nS);
             ttbLength.Name = "ttbLength";
             ttbLength.Size = new System.Drawing.Size(86, 20);
             ttbLength.TabIndex = 9;
             ttbLength.Text = "0";
-            ttbLength.Time = new TimeValue(0D, TimeUnit.pS);
+            ttbLength.Time = new TimeValue(0D, TimeUnit.nS);
             ttbLength.TimeChanged += ttbLength_TimeChanged;
             // 
             // groupBox2
@@ -548,12 +548,12 @@ namespace Renmeza.Torridon.Controls
             // 
             ttbInitialDelay.Location = new System.Drawing.Point(76, 36);
             ttbInitialDelay.Maximum = new TimeValue(double.MaxValue, TimeUnit.S);
-            ttbInitialDelay.Minimum = new TimeValue(0D, TimeUnit.pS);
+            ttbInitialDelay.Minimum = new TimeValue(0D, TimeUnit.nS);
             ttbInitialDelay.Name = "ttbInitialDelay";
             ttbInitialDelay.Size = new System.Drawing.Size(86, 20);
             ttbInitialDelay.TabIndex = 3;
             ttbInitialDelay.Text = "0";
-            ttbInitialDelay.Time = new TimeValue(0D, TimeUnit.pS);
+            ttbInitialDelay.Time = new TimeValue(0D, TimeUnit.nS);
             ttbInitialDelay.TimeChanged += ttbInitialDelay_TimeChanged;
             // 
             // comboEnabled

@@ -10,5 +10,5 @@ namespace Renmeza.Torridon.Terminal
     public enum ReaderParseMode { Default, StripTerminalAddress }
     public enum ReaderStatus { Idle, WaitingResponse, Reading, Complete, Closed }
     public enum ReaderType { TerminalAscii, TerminalBinary, StreamBinary }
-    public enum UserAccesControlState {  UserIdCanceled, UserIdSpecified, UserIdInvalid, UserIdNoPermission, UserIdNotFoundInCmd, UserIdNoLongerRequired};
+    public enum UserAccesControlState {  UserIdCanceled, UserIdSpecified, UserIdInvalid, UserIdNoPermission, UserIdNotFoundInCmd, UserIdNoLongerRequired, NotControllingAccess};
 }

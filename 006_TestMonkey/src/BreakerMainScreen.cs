@@ -147,12 +147,12 @@ namespace TestMonkey {
                         // than RANDOM shows as CUSTOM.
                         if( realSource.BounceAvail ) {
                             if(realSource.BounceMode == Device_SourceBounceMode.SOURCE_BOUNCE_MODE_RANDOM ) {
-                                newSource.PinBounceMode = TimingSource.BouncePatternType.RANDOM;
+                                newSource.PinBounceMode = TimingSource.BouncePatternType.Simple;
                             } else {
-                                newSource.PinBounceMode = TimingSource.BouncePatternType.CUSTOM;
+                                newSource.PinBounceMode = TimingSource.BouncePatternType.User;
                             }
                         } else {
-                            newSource.PinBounceMode = TimingSource.BouncePatternType.NONE;
+                            newSource.PinBounceMode = TimingSource.BouncePatternType.None;
                         }
 
 
@@ -919,7 +919,7 @@ namespace TestMonkey {
                     }
                     // Periods are compared in microseconds, so the same time in different units is
                     // not resent. Example: 1 ms and 1000 µs are equal.
-                    if (source.BouncePeriod.ToLongTime( TimeUnit.MICRO ) != mSource.BouncePeriod.ToLongTime( TimeUnit.MICRO)) {
+                    if (source.BouncePeriod.ToLongTime( TimeUnit.uS ) != mSource.BouncePeriod.ToLongTime( TimeUnit.uS)) {
                         CommandResponse response = mModule.SetSourceBouncePeriod(mSource.SourceNumber, source.BouncePeriod);
                         LogCmdResponse(response);
                         if (response.Status != CommandResponse_Status.RESPONSE_OK) {
@@ -937,11 +937,11 @@ namespace TestMonkey {
                     }
                     string newValue = source.PinBounceMode.ToString();
                     if (source.PinBounceMode.ToString() != mSource.BounceMode.ToString()) {
-                        if (newValue == TimingSource.BouncePatternType.NONE.ToString() && mSource.BounceMode != Device_SourceBounceMode.SOURCE_BOUNCE_MODE_RANDOM) {
+                        if (newValue == TimingSource.BouncePatternType.None.ToString() && mSource.BounceMode != Device_SourceBounceMode.SOURCE_BOUNCE_MODE_RANDOM) {
                             LogCmdResponse(mModule.SetSourceBounceMode(mSource.SourceNumber, Device_SourceBounceMode.SOURCE_BOUNCE_MODE_RANDOM));
-                        } else if (newValue == TimingSource.BouncePatternType.RANDOM.ToString()) {
+                        } else if (newValue == TimingSource.BouncePatternType.Simple.ToString()) {
                             LogCmdResponse(mModule.SetSourceBounceMode(mSource.SourceNumber, Device_SourceBounceMode.SOURCE_BOUNCE_MODE_RANDOM));
-                        } else if (newValue == TimingSource.BouncePatternType.CUSTOM.ToString()) {
+                        } else if (newValue == TimingSource.BouncePatternType.User.ToString()) {
                             LogCmdResponse(mModule.SetSourceBounceMode(mSource.SourceNumber, Device_SourceBounceMode.SOURCE_BOUNCE_MODE_CUSTOM));
                         }
                     }
@@ -1727,7 +1727,7 @@ namespace TestMonkey {
                 tbCycleCount.Text = cycleCount.ToString();
 
                 TimeValue timTmp = new TimeValue();
-                timTmp.TimeUnit = TimeUnit.NANO;
+                timTmp.TimeUnit = TimeUnit.nS;
                 timTmp.TimeVal = glitchLength * cycleCount;
                 labOffLength.Text = timTmp.ToMinString();
             } else if (GlitchEngineVersion == 2) {
@@ -1735,14 +1735,14 @@ namespace TestMonkey {
                 // Versions above 2 skip the cycle value and fill only the length.
                 LogCmdResponse(mModule.GetGlitchCycleLength( out glitchLength ));
                 TimeValue timTmp = new TimeValue();
-                timTmp.TimeUnit = TimeUnit.NANO;
+                timTmp.TimeUnit = TimeUnit.nS;
                 timTmp.TimeVal = glitchLength;
                 tbCycleCount.Text = timTmp.ToMinString();
                 labOffLength.Text = tbCycleCount.Text;
             }
             LogCmdResponse(mModule.GetGlitchLength(out glitchLength));
             TimeValue timTmp2 = new TimeValue();
-            timTmp2.TimeUnit = TimeUnit.NANO;
+            timTmp2.TimeUnit = TimeUnit.nS;
             timTmp2.TimeVal = glitchLength;
             tbGlitchLength.Text = timTmp2.ToMinString();
             labGlitLength.Text = tbGlitchLength.Text;
@@ -2358,7 +2358,7 @@ namespace TestMonkey {
                 if (TimeValue.StringToTime(tbCycleCount.Text, out timVal)) {
                     // In version 2 the box holds a time, converted to nanoseconds before snapping.
                     // Example: 2 µs becomes 2000.
-                    long newVal = timVal.ToLongTime( TimeUnit.NANO );
+                    long newVal = timVal.ToLongTime( TimeUnit.nS );
                     if (glitchData.GlitchCycleLength != newVal) {
                         string tmpText;
                         int tmpNum;
@@ -2397,7 +2397,7 @@ namespace TestMonkey {
             // GetClosestLengthValue, and re-read after the set.
             if (TimeValue.StringToTime(tbGlitchLength.Text, out timVal)) {
 
-                newVal = timVal.ToLongTime( TimeUnit.NANO );
+                newVal = timVal.ToLongTime( TimeUnit.nS );
                 if (glitchData.GlitchLength != newVal) {
                     CommandResponse resp;
                     string tmpText;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Renmeza.Torridon.CommonIONameSpace;
-using Renmeza.Torridon.Tests;
 
 namespace Renmeza.Torridon.Terminal
 {

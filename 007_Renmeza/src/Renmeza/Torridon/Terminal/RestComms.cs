@@ -1,4 +1,3 @@
-using Renmeza.Torridon.Tests;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Renmeza.Torridon.BackEnd.Log;
 
 namespace Renmeza.Torridon.ModuleSelector
 {

@@ -360,6 +360,7 @@ namespace Renmeza.Torridon.Bootload.Firmware
                 {
                     throw new Exception("Failed to erase device");
                 }
+                Progress.EndSubTask();
 
                 // 75% on mem writes
                 Progress.StartSubTask((int)((double)(mImage.ProgMem.Length - mImage.ProgMemStart) / (double)(bufferLength)), 75);

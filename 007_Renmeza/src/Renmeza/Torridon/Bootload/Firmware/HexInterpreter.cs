@@ -71,7 +71,7 @@ namespace Renmeza.Torridon.Bootload.Firmware
 
 				// Any chip type other than these and PIC32MZ falls through, and the method still
 				// returns 1 with no memory filled.
-				if (Pic.Chip == VirtualPic.TargetChipType.PIC18F2520 ||
+				if (Pic.Chip == VirtualPic.TargetChipType.PIC18F4550 ||
 					Pic.Chip == VirtualPic.TargetChipType.PIC18F87J50)
 				{
 					if (Pic.Chip == VirtualPic.TargetChipType.PIC18F87J50)
@@ -514,7 +514,7 @@ namespace Renmeza.Torridon.Bootload.Firmware
 				WriteFwHeader(mHexWrite);
 			}
 
-			if( pic.Chip == VirtualPic.TargetChipType.PIC18F2520 ||
+			if( pic.Chip == VirtualPic.TargetChipType.PIC18F4550 ||
 				pic.Chip == VirtualPic.TargetChipType.PIC18F87J50)
 			{
 				// Every region is preceded by a type 4 record that sets its upper address word,
