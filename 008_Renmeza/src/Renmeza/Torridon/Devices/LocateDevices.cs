@@ -2194,10 +2194,8 @@ namespace Renmeza.Torridon.Devices
                         Success = IdentifyUSBDevice(Device,true);
                     } break;
  
-                // Serial-only devices have a terminal too but are not listed here.
-                case Device_ConnectionType.Telnet:
-                case Device_ConnectionType.Tcp:
-                case Device_ConnectionType.Rest:
+                case Device_ConnectionType.Serial:
+                case Device_ConnectionType.Ethernet:
                     {
                         Success = IdentifyTerminalDevice(Device,true);
                     } break;

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using Renmeza.Controls.TreeGrid;
 using Renmeza.Torridon.Devices;
 using Renmeza.Torridon.LookAndFeel;
-using Renmeza.Torridon.Properties;
 
 namespace Renmeza.Torridon.ModuleSelector
 {
@@ -120,6 +119,9 @@ namespace Renmeza.Torridon.ModuleSelector
             }
 
             mSearchingFor = new List<string>();
+            // The items move off the controller's strip first: Mono's AddRange leaves them parented
+            // there, hidden, where Windows moves them.
+            foreach (ToolStripItem Item in ToolbarItems) Item.Owner?.Items.Remove(Item);
             msToolbar.Items.AddRange(ToolbarItems);
 
             mDeviceChangesWereMade = false;
@@ -509,9 +511,9 @@ namespace Renmeza.Torridon.ModuleSelector
                                 updateDevs.Add(dev, kvp.Value);
                             }
                         }
-                        // A result of None from this dialog is what requests the updater to be
-                        // opened.
-                        if (UpdatesAvailableMessageBox.Show(this, updateDevs, NotFound, UpToDate, inUpdater) == DialogResult.None)
+                        // A result of OpenUpdater from this dialog is what requests the updater
+                        // to be opened.
+                        if (UpdatesAvailableMessageBox.Show(this, updateDevs, NotFound, UpToDate, inUpdater) == UpdatesAvailableResult.OpenUpdater)
                         {
                             mParentClass.OpenUpdater();
                         }

@@ -476,7 +476,7 @@ namespace Renmeza.Torridon.ModuleSelector
             Node.Cells[mTypeColumn].Value = Device.IdentityInfo.Name;
             // ?. keeps a null name from throwing, so a nameless device still gets the bootloader
             // suffix.
-            if (Device.DeviceMode == AttachedDevice.Mode.BOOTLOADER) { Node.Cells[mTypeColumn].Value = Node.Cells[mTypeColumn].Value?.ToString() + " [BOOTLOAD MODE]"; }
+            if (Device.DeviceMode == Device_Mode.BootloaderMode) { Node.Cells[mTypeColumn].Value = Node.Cells[mTypeColumn].Value?.ToString() + " [BOOTLOAD MODE]"; }
             Node.Cells[mIpColumn].Value = Device.IpAddress;
             Node.Cells[mPartNumberColumn].Value = Device.IdentityInfo.PartNumber;
 
