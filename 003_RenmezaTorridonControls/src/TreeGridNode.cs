@@ -13,6 +13,7 @@ namespace Renmeza.Controls.TreeGrid
     {
         private TreeGridNodeCollection mNodes;
         private bool mIsExpanded;
+        private bool mExpanding;
 
         public TreeGridNode()
         {
@@ -64,11 +65,18 @@ namespace Renmeza.Controls.TreeGrid
         }
 
         /// <summary>
-        /// Shows the children under this node unless a NodeExpanding handler cancels.
+        /// Shows the children under this node unless a NodeExpanding handler cancels. A call made
+        /// while the node's own NodeExpanding handler runs (e.g. from a message box it shows) is
+        /// ignored.
         /// </summary>
         public void Expand()
         {
-            if (mIsExpanded || !Grid.RaiseExpanding(this)) { return; }
+            if (mIsExpanded || mExpanding) { return; }
+            bool mProceed;
+            mExpanding = true;
+            try { mProceed = Grid.RaiseExpanding(this); }
+            finally { mExpanding = false; }
+            if (!mProceed) { return; }
             mIsExpanded = true;
             if (IsSited)
             {
