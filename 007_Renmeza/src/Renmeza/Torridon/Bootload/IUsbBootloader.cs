@@ -7,7 +7,7 @@ namespace Renmeza.Torridon.Bootload
     /// <summary>
     /// Each call returns false on failure; erase is expected before program, and execute last.
     /// </summary>
-    internal interface IUsbBootloader
+    public interface IUsbBootloader
     {
         /// <summary>
         /// Start the device code

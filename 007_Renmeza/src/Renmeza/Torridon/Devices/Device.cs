@@ -60,7 +60,10 @@ namespace Renmeza.Torridon.Devices
         ArrayController,
 
         [Description("Fixture Hub")]
-        FixtureHub
+        FixtureHub,
+
+        [Description("Demo")]
+        DEMO
 
 
     }

@@ -23,10 +23,8 @@ namespace Renmeza.Torridon.QfwFile
                 case FPGAType.None:
                     return null;
                 case FPGAType.JTAG:
-                    // Throws if the header has no CryptCode option, since GetOption's result is
-                    // lowercased without a null check.
                     return Renmeza.JTAG.QfwFpgaReader.ReadImage(headerInfo.FilePath,
-                        headerInfo.GetOption("CryptCode").ToLower().Trim() == "true");
+                        headerInfo.GetOption("CryptCode")?.ToLower().Trim() == "true");
                 case FPGAType.Fixture:
 
                     //WARNING - This is overridden by  the JED file BD netlist file if found!! Note this for debugging!!!
@@ -37,7 +35,7 @@ namespace Renmeza.Torridon.QfwFile
                         return new JedFlashImage(ChipType);
                     }
                     return new JedFlashImage(headerInfo.FilePath,
-                    headerInfo.GetOption("CryptCode").ToLower().Trim() == "true", ChipType);
+                    headerInfo.GetOption("CryptCode")?.ToLower().Trim() == "true", ChipType);
 
                 default:
                     return null;

@@ -411,7 +411,7 @@ namespace Renmeza.Torridon.Bootload.Firmware
 
                 // 5% on Write EEPROM DATA
                 // Write EEPROM - mandatory
-                Progress.StartSubTask((int)(mImage.Eeprom.Length / 16.0), 5);
+                Progress.StartSubTask((int)((mImage.Eeprom?.Length ?? 0) / 16.0), 5);
                 if (mImage.Eeprom != null)
                 {
                     int index;

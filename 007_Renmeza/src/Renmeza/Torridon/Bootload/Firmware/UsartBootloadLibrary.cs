@@ -103,7 +103,6 @@ namespace Renmeza.Torridon.Bootload.Firmware
                 mPicPort.DataBits = 8;
                 mPicPort.WriteBufferSize = 256;
                 mPicPort.ReadBufferSize = 256;
-                mPicPort.DiscardNull = false;
 
 
                 //Open the port
