@@ -26,7 +26,7 @@ namespace Renmeza.Torridon.ModuleSelector
             }
 
             WebClient client = new System.Net.WebClient();
-            client.DownloadFile(temp, Path + "\\" + FileName);
+            client.DownloadFile(temp, System.IO.Path.Combine(Path, FileName));
         }
     }
 }

@@ -1300,7 +1300,9 @@ namespace Renmeza.Torridon.ModuleSelector
                 mPhysicalDevicesDisplay.NodeClickedToExpand(e.Node);
 
                 AttachedDevice controller = (AttachedDevice)e.Node.Tag;
-                if (controller.IsController)
+                // A controller already scanned keeps its sub-devices; NodeCollapsing clears the
+                // flag so that the next expand rescans.
+                if (controller.IsController && !controller.HasBeenScannedForSubDevices)
                 {
                     // The connection type chosen in the row's combo box is the one used to reach
                     // the controller. A new connection is opened only if none is open yet or the
@@ -1681,7 +1683,7 @@ namespace Renmeza.Torridon.ModuleSelector
             try 
             {
                 // check for updates if that setting has been selected & enough time has passed
-                if (sSoftwareUpdateCheckFrequency == UpdateCheckerFrequency.Never || (sSoftwareUpdateCheckFrequency == UpdateCheckerFrequency.Daily && sSoftwareChecked.Day < DateTime.Today.Day))
+                if (sSoftwareUpdateCheckFrequency == UpdateCheckerFrequency.OnStartup || (sSoftwareUpdateCheckFrequency == UpdateCheckerFrequency.Daily && sSoftwareChecked.Date < DateTime.Today))
                 {
                     mParentClass.SoftwareUpdateSearchRequest(false);
                 }

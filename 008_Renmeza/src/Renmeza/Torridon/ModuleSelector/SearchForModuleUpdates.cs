@@ -230,6 +230,7 @@ namespace Renmeza.Torridon.ModuleSelector
                 HttpWebResponse Response = (HttpWebResponse)Request.GetResponse();
                 StreamReader readStream = new StreamReader(Response.GetResponseStream(), Encoding.UTF8);
                 string MessageContent = readStream.ReadToEnd();
+                Response.Close();
 
                 // Break up individual updates, get last updated for that part number.
                 int VersionDataStartIndex = MessageContent.ToUpper().IndexOf("VER:");

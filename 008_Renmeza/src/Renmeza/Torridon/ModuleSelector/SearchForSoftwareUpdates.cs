@@ -126,6 +126,7 @@ namespace Renmeza.Torridon.ModuleSelector
                 info.Error = "Error: Scan failed to initialise";
             }
 
+            SetupChecker.SoftwareUpdate = info;
             SetupChecker.UpdateHasBeenFound = true;
         }
 

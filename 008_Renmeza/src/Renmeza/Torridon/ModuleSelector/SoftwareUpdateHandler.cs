@@ -53,7 +53,7 @@ namespace Renmeza.Torridon.ModuleSelector
             return false;
         }
 
-        internal SoftwareUpdateInfo SoftwareUpdate { get { return mLatestUpdate; } }
+        internal SoftwareUpdateInfo SoftwareUpdate { get { return mLatestUpdate; } set { mLatestUpdate = value; } }
         internal bool UpdateHasBeenFound { get { return mUpdateHasBeenFound; } set { mUpdateHasBeenFound = value; } }
     }
 }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Renmeza.Torridon.ModuleSelector
@@ -172,7 +173,7 @@ namespace Renmeza.Torridon.ModuleSelector
                 }
 
                 //Add a bit of extra padding for the control
-                listUpdatesAvailable.Width = listUpdatesAvailable.Columns.GetColumnsWidth(DataGridViewElementStates.Visible) + 3;
+                listUpdatesAvailable.Width = listUpdatesAvailable.Columns.Cast<DataGridViewColumn>().Sum(Column => Column.Width) + 3;
                 // A vertical scrollbar would otherwise cover the last column.
                 if (hasScrollBar)
                 {
@@ -237,7 +238,7 @@ namespace Renmeza.Torridon.ModuleSelector
                 }
 
                 //Add a bit of extra padding for the control
-                listNoUpdatesSpecified.Width = listNoUpdatesSpecified.Columns.GetColumnsWidth(DataGridViewElementStates.Visible) + 1;
+                listNoUpdatesSpecified.Width = listNoUpdatesSpecified.Columns.Cast<DataGridViewColumn>().Sum(Column => Column.Width) + 1;
                 if (hasScrollBar)
                 {
                     //Enough rows to cause a scrollbar, but now there is not enough room for the scrollbar due to a small column header
