@@ -11,7 +11,7 @@ using Renmeza.Torridon.LookAndFeel;
 using Renmeza.Torridon.ModuleSelector;
 using Renmeza.Torridon.Devices;
 using System.IO;
-using CSVTools;
+using Renmeza.Support;
 using Renmeza.Torridon;
 using TestMonkey;
 using Renmeza.Controls.TreeGrid;
@@ -1227,13 +1227,13 @@ namespace TestMonkey {
                                     tmpPlugNode.Cells[mSigDriveClosedCol].Value = "NONE";
                                 }
                             } else {
-                                // Here the combo cell is replaced by a text cell instead, so "N/A"
-                                // does not have to be in the HIGH, LOW, NONE list.
-                                tmpPlugNode.Cells[mSigDriveOpenCol] = new DataGridViewTextBoxCell();
+                                // "N/A" is added to this cell's own list, as for the glitch cell. (Mono's
+                                // cell indexer inserts a new cell instead of replacing it.)
+                                ((DataGridViewComboBoxCell)tmpPlugNode.Cells[mSigDriveOpenCol]).Items.Insert(0, "N/A");
                                 tmpPlugNode.Cells[mSigDriveOpenCol].Value = "N/A";
                                 tmpPlugNode.Cells[mSigDriveOpenCol].ToolTipText = "Driving is not supported for this signal";
                                 tmpPlugNode.Cells[mSigDriveOpenCol].ReadOnly = true;
-                                tmpPlugNode.Cells[mSigDriveClosedCol] = new DataGridViewTextBoxCell();
+                                ((DataGridViewComboBoxCell)tmpPlugNode.Cells[mSigDriveClosedCol]).Items.Insert(0, "N/A");
                                 tmpPlugNode.Cells[mSigDriveClosedCol].Value = "N/A";
                                 tmpPlugNode.Cells[mSigDriveClosedCol].ToolTipText = "Driving is not supported for this signal";
                                 tmpPlugNode.Cells[mSigDriveClosedCol].ReadOnly = true;
@@ -1289,10 +1289,10 @@ namespace TestMonkey {
 
                         // Drive modes are set per signal only. Group rows always show N/A.
                         if (isDriveControl) {
-                            tmpPlugNode.Cells[mSigDriveOpenCol] = new DataGridViewTextBoxCell();
+                            ((DataGridViewComboBoxCell)tmpPlugNode.Cells[mSigDriveOpenCol]).Items.Insert(0, "N/A");
                             tmpPlugNode.Cells[mSigDriveOpenCol].Value = "N/A";
                             tmpPlugNode.Cells[mSigDriveOpenCol].ReadOnly = true;
-                            tmpPlugNode.Cells[mSigDriveClosedCol] = new DataGridViewTextBoxCell();
+                            ((DataGridViewComboBoxCell)tmpPlugNode.Cells[mSigDriveClosedCol]).Items.Insert(0, "N/A");
                             tmpPlugNode.Cells[mSigDriveClosedCol].Value = "N/A";
                             tmpPlugNode.Cells[mSigDriveClosedCol].ReadOnly = true;
                         }
@@ -1351,10 +1351,10 @@ namespace TestMonkey {
                                         tmpChildNode.Cells[mSigDriveClosedCol].Value = "NONE";
                                     }
                                 } else {
-                                    tmpChildNode.Cells[mSigDriveOpenCol] = new DataGridViewTextBoxCell();
+                                    ((DataGridViewComboBoxCell)tmpChildNode.Cells[mSigDriveOpenCol]).Items.Insert(0, "N/A");
                                     tmpChildNode.Cells[mSigDriveOpenCol].Value = "N/A";
 
-                                    tmpChildNode.Cells[mSigDriveClosedCol] = new DataGridViewTextBoxCell();
+                                    ((DataGridViewComboBoxCell)tmpChildNode.Cells[mSigDriveClosedCol]).Items.Insert(0, "N/A");
                                     tmpChildNode.Cells[mSigDriveClosedCol].Value = "N/A";
 
                                     tmpChildNode.Cells[mSigDriveOpenCol].ReadOnly = true;
@@ -1565,10 +1565,9 @@ namespace TestMonkey {
                         if (isDriveControl) {
                             ModuleSignal signal = mModule.Model_GetSignal(sigName);
                             if (signal != null && signal.DriveAvail) {
-                                // This writes the drive enum's name in upper case, whereas
-                                // RefreshSignalGrid writes HIGH, LOW or NONE.
-                                item.Cells[mSigDriveOpenCol].Value = signal.DriveOpen.ToString().ToUpper();
-                                item.Cells[mSigDriveClosedCol].Value = signal.DriveClosed.ToString().ToUpper();
+                                // Drive modes in enum order: disabled, high, low.
+                                item.Cells[mSigDriveOpenCol].Value = new[] { "NONE", "HIGH", "LOW" }[(int)signal.DriveOpen];
+                                item.Cells[mSigDriveClosedCol].Value = new[] { "NONE", "HIGH", "LOW" }[(int)signal.DriveClosed];
                             }
                             else {
                                 item.Cells[mSigDriveOpenCol].Value = "N/A";
@@ -1646,14 +1645,12 @@ namespace TestMonkey {
                             if (isDriveControl) {
                                 ModuleSignal signal = mModule.Model_GetSignal(sigName);
                                 if (signal != null && signal.DriveAvail) {
-                                    item2.Cells[mSigDriveOpenCol].Value = signal.DriveOpen.ToString().ToUpper();
-                                    item2.Cells[mSigDriveClosedCol].Value = signal.DriveClosed.ToString().ToUpper();
+                                    item2.Cells[mSigDriveOpenCol].Value = new[] { "NONE", "HIGH", "LOW" }[(int)signal.DriveOpen];
+                                    item2.Cells[mSigDriveClosedCol].Value = new[] { "NONE", "HIGH", "LOW" }[(int)signal.DriveClosed];
                                     
                                 } else {
-                                    item2.Cells[mSigDriveOpenCol] = new DataGridViewTextBoxCell();
                                     item2.Cells[mSigDriveOpenCol].Value = "N/A";
 
-                                    item2.Cells[mSigDriveClosedCol] = new DataGridViewTextBoxCell();
                                     item2.Cells[mSigDriveClosedCol].Value = "N/A";
 
                                     item2.Cells[mSigDriveOpenCol].ReadOnly = true;
@@ -2075,7 +2072,11 @@ namespace TestMonkey {
                 string tmpMode;
                 bool triggerIn = false;
 
+                // The poll is read like a sync, so it stays out of the script buffer.
+                bool wasSyncing = mIsSyncing;
+                mIsSyncing = true;
                 mModule.CheckRunInterruptStatus(out tmpMode);
+                mIsSyncing = wasSyncing;
 
                 try {
                     // The trigger light turns green when the run status contains TRIGGERED.
@@ -2660,16 +2661,15 @@ namespace TestMonkey {
             string filename = "";
             try {
                 filename = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                int fileIndex = filename.LastIndexOf('\\');
-                // This keeps the folder of the running assembly with its trailing backslash.
-                // Example: "C:\App\x.exe" becomes "C:\App\".
-                filename = filename.Remove(fileIndex + 1, filename.Length - (fileIndex + 1));
+                // This keeps the folder of the running assembly. Example: "C:\App\x.exe" becomes
+                // "C:\App".
+                filename = Path.GetDirectoryName(filename);
 
                 // The file opens with the application the system associates with its type. Failure
                 // shows the full path so it can be opened by hand.
-                System.Diagnostics.Process.Start(filename + "Config\\PinBounceViewer.xlsm");
+                System.Diagnostics.Process.Start(Path.Combine(filename, "Config", "PinBounceViewer.xlsm"));
             } catch (Exception ex) {
-                ExceptionThrown("Your require Excell and the ability to open .xlsm files\nYou can manually open the spreadsheet at:\n" + filename + "Config\\PinBounceViewer.xlsm", false, ex);
+                ExceptionThrown("Your require Excell and the ability to open .xlsm files\nYou can manually open the spreadsheet at:\n" + Path.Combine(filename, "Config", "PinBounceViewer.xlsm"), false, ex);
             }
         }
 
@@ -2732,7 +2732,7 @@ namespace TestMonkey {
 
         private void cmdInjectCheckStatus_Click(object sender, EventArgs e) {
             bool checkState;
-            mModule.GetPowerInjectionMode(out checkState);
+            mModule.GetPowerInjectionMode(out checkState, true);
             if (checkState) {
                 MessageBox.Show("Mode: ON\n\n" +
                         "Power Injection is active\n" +

@@ -454,7 +454,7 @@ namespace TestMonkey
                     if (Device.OpenConnection())
                     {
                         //Try to find a config by part number or firmware and FPGA
-                        ITorridonBaseModule Newmod = mLoader.CreateModuleInterface(Device);
+                        ITorridonBaseModule Newmod = CreateModuleForDevice(Device);
 
                         //Check - if its not null we created the device OK
                         if (Newmod != null)
@@ -741,7 +741,20 @@ namespace TestMonkey
         /// </summary>
         internal ITorridonBaseModule CreateModuleForDevice(AttachedDevice Device)
         {
+            Device.DeviceTimeout -= this.Device_Timeout;
+            Device.DeviceTimeout += this.Device_Timeout;
             return this.mLoader.CreateModuleInterface(Device);
+        }
+
+        /// <summary>
+        /// A module whose command timed out has stopped answering: the link is closed and its screen
+        /// handles it as a lost connection (tries to reopen it, then shows the disconnect choices).
+        /// </summary>
+        private void Device_Timeout(object sender, EventArgs e)
+        {
+            AttachedDevice Device = (AttachedDevice)sender;
+            Device.CloseConnection();
+            this.InformWindowsOfLostConnections(Device, new List<EnumeratedDeviceTarget> { Device.DeviceTarget });
         }
 
         public void CloseDisconnectMessage(AbstractMainScreen Screen)
@@ -1964,7 +1977,14 @@ namespace TestMonkey
             // Opens the file with the shell's default program for its extension.
             if (this.mDebugLogPath != null && File.Exists(this.mDebugLogPath))
             {
-                System.Diagnostics.Process.Start(this.mDebugLogPath);
+                try
+                {
+                    System.Diagnostics.Process.Start(this.mDebugLogPath);
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    MessageBox.Show("No program is set to open the log file:\n" + this.mDebugLogPath, "Unable to open Log", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
                 return;
             }
             MessageBox.Show("Log file not found.\nIt will only be created after first connection to a module", "File Not Found", MessageBoxButtons.OK, MessageBoxIcon.Error);

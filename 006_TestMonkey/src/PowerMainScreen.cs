@@ -7,12 +7,120 @@ using Renmeza.Torridon.Devices;
 using Renmeza.Torridon.LookAndFeel;
 using System.Threading;
 using System.Diagnostics;
+using Renmeza.Torridon.Helpers;
+using TestMonkey.Properties;
+using Renmeza.Torridon.WinUsb;
 
 
 namespace TestMonkey
     {
     public partial class PowerMainScreen : AbstractMainScreen
         {   
+
+        // define how many points we push to the powermodule scope
+        // we want to see about 30 seconds of data
+        // 30 seconds / ( (time duration per point / 1000 == secs per point) * points visible )
+        private static readonly int PUSH_CHART_LENGTH = 60;
+
+        //Module, read by the output pattern editor
+        internal TorridonPowerModule mModule;
+
+        /// <summary>
+        /// Set while controls are filled from the device, so their change handlers can tell these
+        /// changes from user edits.
+        /// </summary>
+        bool mIsSyncing;
+        SyncSplash mSyncWaitDialog;
+        /// <summary>
+        /// The output pattern editor while it is open; UpdateAllMeasurements redraws it.
+        /// </summary>
+        PowerPatternEditor mOutputEditor;
+
+        /// <summary>
+        /// The last good measurements per port (mV, mA, mW); a failed read keeps these on screen.
+        /// </summary>
+        int mLast5vValue, mLast5iValue, mLast5pValue;
+        int mLast12vValue, mLast12iValue, mLast12pValue;
+
+        //Constructors
+        public PowerMainScreen(TorridonPowerModule Module, InternalController ParentClass) : base(Module, ParentClass)
+            {
+            InitializeComponent();
+            mSyncWaitDialog = null;
+            mOutputEditor = null;
+            mIsSyncing = false;
+            }
+
+        /// <summary>
+        /// Reads every setting and both output patterns from the module, then fills the labels,
+        /// ranges, controls and measurements. A failed read is reported and gives false.
+        /// </summary>
+        public bool SyncAllFromDevice()
+            {
+            bool blRetValue = false;
+            try
+                {
+                ShowSyncDialog();
+                mIsSyncing = true;
+                CommandResponse resTmp = mModule.SyncFromDevice();
+                LogCmdResponse(resTmp);
+
+                if (resTmp.Status == CommandResponse_Status.RESPONSE_OK && SyncPatternsFromDevice())
+                    {
+                    SetControlLabels();
+                    SetControlOptions();
+                    UpdateScreenControls();
+                    UpdateAllMeasurements();
+                    blRetValue = true;
+                    }
+                else
+                    {
+                    ExceptionThrown("Error - Failed to sync correctly\nCheck connections and contact support@device-vendor.example if the problem persists\n\nException: " + resTmp.Message, true, null);
+                    }
+                }
+            catch
+                {
+                blRetValue = false;
+                }
+            finally
+                {
+                mIsSyncing = false;
+                CloseSyncDialog();
+                }
+            return blRetValue;
+            }
+
+        /// <summary>
+        /// Reads the output pattern of each port and the repeat count from the module into the
+        /// model, which the output pattern editor shows.
+        /// </summary>
+        internal bool SyncPatternsFromDevice()
+            {
+            bool blRetValue = true;
+            List<PowerModulePort.PowerModulePatternPoint> points;
+            int repeats;
+            CommandResponse res;
+            foreach (PowerModulePort port in mModule.Model_GetPortData())
+                {
+                res = mModule.GetOutputPattern(port.PortName, out points, true);
+                LogCmdResponse(res);
+                blRetValue &= res.Status == CommandResponse_Status.RESPONSE_OK;
+                }
+            res = mModule.GetPatternRepeats(out repeats, true);
+            LogCmdResponse(res);
+            return blRetValue && res.Status == CommandResponse_Status.RESPONSE_OK;
+            }
+
+        /// <summary>
+        /// Sends the output pattern of each port, as edited in the model, to the module.
+        /// </summary>
+        internal void UpdateModulePatterns()
+            {
+            foreach (PowerModulePort port in mModule.Model_GetPortData())
+                {
+                LogCmdResponse(mModule.SetOutputPattern(port.PortName));
+                }
+            }
 
         /// <summary>
         /// Reads every setting from the module into the controls. Port 0 always feeds the "12v"
@@ -733,6 +841,25 @@ namespace TestMonkey
 
 
         
+
+        protected override void OnLoad(object sender, EventArgs e)
+            {
+            try
+                {
+                // The event view exists before the first sync, so that sync's traffic is logged.
+                mEventView = new ScriptLogViewer(mControllerClass);
+                mEventView.EventMode = true;
+                mModule.ScriptLineSent += LogEventMessage;
+
+                this.Text = "TestMonkey 2 - " + mModule.Device.IdentityInfo.PrimarySerialNumber + " - " + mModule.IdentityInfo.Name + (mModule.DemoMode ? " (Demo Mode)" : "");
+                SyncAllFromDevice();
+                mFormLoading = false;
+                }
+            catch (Exception ex)
+                {
+                ExceptionThrown("Error on load of screen", true, ex);
+                }
+            }
 
         //property overrides, this enforces the type of the base class
         public override ITorridonBaseModule Module

@@ -65,7 +65,7 @@ namespace Renmeza.Tests
             breaker.ScriptLineSent += (text, type) => lines.Add(type + " " + text);
 
             Assert.Equal(CommandResponse_Status.OK, breaker.SetSourceInitialDelay(2, new TimeValue(0.25, TimeUnit.mS)).Status);
-            Assert.Equal(new[] { "Send source 2:delay 250uS", "Response OK" }, lines);
+            Assert.Equal(new[] { "Send source 2:delay 250uS", "response OK" }, lines);
 
             TimeValue delay;
             bool[] pattern;

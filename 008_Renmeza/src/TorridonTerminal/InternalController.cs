@@ -131,13 +131,13 @@ namespace TorridonTerminal
 
             // These checks run after ChangeConnectionType has succeeded. A device rejected here
             // keeps the connection type it was just switched to.
-            if (Device.DeviceMode == DeviceMode.Bootloader)
+            if (Device.DeviceMode == Device_Mode.BootloaderMode)
             {
                 MessageBox.Show("This device is in Bootloader Mode,\nPlease take it out of Bootloader mode in order to connect to it via Terminal", "Unable to connect", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
-            if (Device.ConnectionType == Device_ConnectionType.Usb && Device.UsbConnectionType == UsbConnection.Renmeza_Command)
+            if (Device.ConnectionType == Device_ConnectionType.Usb && Device.UsbConnectionType == Usb_ConnectionType.DirectWinUsb)
             {
                 MessageBox.Show(Device.IdentityInfo.PrimarySerialNumber + " does not support USB Terminal control\n" +
                     "It may be possible to add this feature by upgrading it's Firmware\n" +

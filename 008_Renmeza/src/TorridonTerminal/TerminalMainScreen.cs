@@ -89,6 +89,10 @@ namespace TorridonTerminal {
         #endregion
 
         #region Public Methods
+        internal void DisplayApplicationMessage(string Message) {
+            // Progress text, such as the reconnect dots, continues on the same line without a prompt.
+            DisplayApplicationMessage(Message, false);
+        }
         internal void DisplayApplicationMessage(string Message, Boolean FollowByCursor) {
 
             // This may be called off the UI thread. The call is marshalled to the UI thread and
@@ -1026,7 +1030,10 @@ namespace TorridonTerminal {
             this.menuStrip1.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.fileToolStripMenuItem1,
-            this.helpToolStripMenuItem1});
+            this.fileToolStripMenuItem,
+            this.toolsToolStripMenuItem,
+            this.helpToolStripMenuItem1,
+            this.helpToolStripMenuItem});
             this.menuStrip1.Location = new System.Drawing.Point(0, 0);
             this.menuStrip1.Name = "menuStrip1";
             this.menuStrip1.Size = new System.Drawing.Size(594, 24);

@@ -1995,7 +1995,8 @@ namespace Renmeza.Torridon.Devices
                     && mEthernetScanner == null
                     && mSerialScanner == null
                     && mArrayControllerScanners.Count == 0
-                    && mFoundDevices.IsEmpty)
+                    && mFoundDevices.IsEmpty
+                    && !mDeviceBeingProcessed)
                 {
                     Trace.TraceInformation("UpdateScanProgress - Scan complete, shutting down and informing watchers");
                     mScanProgress = ScanStautus.Stopped;
@@ -5249,10 +5250,10 @@ namespace Renmeza.Torridon.Devices
                 }
             }
 
-            // Completion is checked only once the queue is empty.
-            UpdateScanProgress();
-
+            // Completion is checked only once the queue is empty and its last device merged.
             mDeviceBeingProcessed = false;
+
+            UpdateScanProgress();
         }
 
         /// <summary>

@@ -386,7 +386,7 @@ namespace Renmeza.Torridon.ModuleSelector
             mNode.Cells[mTypeColumn].Value = Device.IdentityInfo.Name;
 
             //No connection
-            mNode.Cells[mConnectionColumn] = new DataGridViewTextBoxCell();
+            ReplaceCell(mNode, mConnectionColumn, new DataGridViewTextBoxCell());
 
             //Other Columns
             mNode.Cells[mPartNumberColumn].Value = Device.IdentityInfo.PartNumber;
@@ -417,7 +417,7 @@ namespace Renmeza.Torridon.ModuleSelector
 
                 //Connection Selection
                 DataGridViewTextBoxCell mTextCell = new DataGridViewTextBoxCell();
-                mNode.Cells[mConnectionColumn] = mTextCell;
+                ReplaceCell(mNode, mConnectionColumn, mTextCell);
                 mNode.Cells[mConnectionColumn].Value = ConnectionType;
                 mNode.DefaultCellStyle.ForeColor = System.Drawing.Color.Gray;
             }
@@ -529,12 +529,23 @@ namespace Renmeza.Torridon.ModuleSelector
                 // plain text, and none as an empty string.
                 DataGridViewComboBoxCell mCombo = CreateComboBox(connectionTypes, out string mType, out bool IsCombo);
 
-                if (IsCombo) { Node.Cells[mConnectionColumn] = mCombo ; }
-                else { Node.Cells[mConnectionColumn] = mTextCell; }
+                if (IsCombo) { ReplaceCell(Node, mConnectionColumn, mCombo); }
+                else { ReplaceCell(Node, mConnectionColumn, mTextCell); }
                 Node.Cells[mConnectionColumn].Value = mType;
             }
             catch (Exception e) { MessageBox.Show("Failed to Display Connections for " + Device.IdentityInfo.PrimarySerialNumber + ":\n" + e.Message, "Error in Display", MessageBoxButtons.OK, MessageBoxIcon.Exclamation); }
             mIgnoreListEvents = false;
+        }
+
+        /// <summary>
+        /// Puts Cell in place of the row's cell at Index. Mono's cell collection inserts on
+        /// assignment, so the displaced cell is taken out again.
+        /// </summary>
+        private static void ReplaceCell(DataGridViewRow Row, int Index, DataGridViewCell Cell)
+        {
+            int Count = Row.Cells.Count;
+            Row.Cells[Index] = Cell;
+            if (Row.Cells.Count > Count) Row.Cells.RemoveAt(Index + 1);
         }
 
         private DataGridViewComboBoxCell CreateComboBox(EnumeratedDeviceTarget.CommsType[] DeviceConnectionOption, out string Type, out bool isComboBox)
@@ -606,12 +617,12 @@ namespace Renmeza.Torridon.ModuleSelector
             {
                 mDummyNode.Cells[mPrimarySerialColumn].Value = "Scanning...";
                 // A plain text cell keeps a connection drop-down out of the placeholder.
-                mDummyNode.Cells[mConnectionColumn] = new DataGridViewTextBoxCell();
+                ReplaceCell(mDummyNode, mConnectionColumn, new DataGridViewTextBoxCell());
                 return;
             }
             mDummyNode.Cells[mPrimarySerialColumn].Value = "No Sub-Devices";
             mDummyNode.Cells[mTypeColumn].Value = "Click to Rescan";
-            mDummyNode.Cells[mConnectionColumn] = new DataGridViewTextBoxCell();
+            ReplaceCell(mDummyNode, mConnectionColumn, new DataGridViewTextBoxCell());
             
             return;
         }
@@ -638,8 +649,9 @@ namespace Renmeza.Torridon.ModuleSelector
                 if (mPrimarySerial == "UNKNOWN") { continue; }
                 if (mSelectedDevices.Contains(mPrimarySerial)) { mRow.Selected = true ; }
                 // Only rows with a connection are re-expanded, and only if they are not already
-                // open.
-                if (mExpandedDevices.Contains(mPrimarySerial) && mDevice.AvailableConnectionTypes.Count > 0 && !((TreeGridNode)mRow).IsExpanded) { ((TreeGridNode)mRow).Expand(); }
+                // open. A controller still being scanned waits for its scan to finish, so the
+                // re-expansion does not ask for a second scan.
+                if (mExpandedDevices.Contains(mPrimarySerial) && mDevice.AvailableConnectionTypes.Count > 0 && !((TreeGridNode)mRow).IsExpanded && (!mDevice.IsController || mDevice.HasBeenScannedForSubDevices)) { ((TreeGridNode)mRow).Expand(); }
 
                 // A manual choice is reapplied only if the device still offers that type. The
                 // stored description is mapped back to the enum to check this.

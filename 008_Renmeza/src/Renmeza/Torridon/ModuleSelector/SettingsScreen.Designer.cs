@@ -397,7 +397,7 @@ namespace Renmeza.Torridon.ModuleSelector
             // 
             // colState
             // 
-            this.colState.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.ColumnHeader;
+            this.colState.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
             this.colState.HeaderText = "Enabled";
             this.colState.Name = "colState";
             this.colState.ReadOnly = true;

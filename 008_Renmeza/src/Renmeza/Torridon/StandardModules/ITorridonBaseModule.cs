@@ -39,7 +39,8 @@ namespace Renmeza.Torridon.StandardModules
         readonly List<Setting> mSettings = new List<Setting>();
 
         /// <summary>
-        /// Raised with each line sent to the device and each line of its reply.
+        /// Raised with each line sent to the device (Send) and each line of its reply (response,
+        /// or Response_Error for FAIL), so a script recorder keeps only the lines sent.
         /// </summary>
         public event ScriptLineSent_Handler ScriptLineSent;
 
@@ -200,7 +201,7 @@ namespace Renmeza.Torridon.StandardModules
             string first = Reply.FirstOrDefault() ?? "";
             foreach (string line in Reply)
             {
-                ScriptLineSent?.Invoke(line, line.StartsWith("FAIL") ? CommsLogLine_Type.Response_Error : CommsLogLine_Type.Response);
+                ScriptLineSent?.Invoke(line, line.StartsWith("FAIL") ? CommsLogLine_Type.Response_Error : CommsLogLine_Type.response);
             }
             if (first.StartsWith("FAIL")) return new CommandResponse(CommandResponse_Status.ERROR, Command + ": " + first);
             return new CommandResponse(first.StartsWith("WARNING") ? CommandResponse_Status.INFO : CommandResponse_Status.OK, first);

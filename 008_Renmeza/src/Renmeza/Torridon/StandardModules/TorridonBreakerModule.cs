@@ -156,7 +156,8 @@ namespace Renmeza.Torridon.StandardModules
         }
 
         /// <summary>
-        /// Connected: glitching is on for every member that can glitch; disconnected: for none.
+        /// Connected: glitching is on for every member that can glitch; disconnected: for none
+        /// (also where no member can glitch).
         /// </summary>
         public ConnectionState Model_GetGroupGlitchEnableState(string Name)
         {
@@ -171,7 +172,7 @@ namespace Renmeza.Torridon.StandardModules
 
         static ConnectionState State(IEnumerable<bool> On)
         {
-            return On.All(x => x) ? ConnectionState.STATE_CONNECTED : On.Any(x => x) ? ConnectionState.STATE_PARTIAL : ConnectionState.STATE_DISCONNECTED;
+            return On.Any(x => x) ? (On.All(x => x) ? ConnectionState.STATE_CONNECTED : ConnectionState.STATE_PARTIAL) : ConnectionState.STATE_DISCONNECTED;
         }
         #endregion
 

@@ -1,0 +1,28 @@
+using System.Linq;
+using System.Windows.Forms;
+using Renmeza.Torridon.ModuleSelector;
+using TestMonkey;
+using Xunit;
+
+namespace TestMonkey.Tests
+{
+    public class DemoDeviceTests
+    {
+        // Issue 5 job 2: the demo list has a row per shipped config, and opening one runs its screen on the model.
+        [Fact]
+        public void DemoPowerModuleOpensOnItsModel()
+        {
+            InternalController controller = new InternalController();
+            var demos = controller.LoadDemoDevices();
+            Assert.Equal(new[] { "QTL2100", "QTL2200", "QTL2300" }, demos.Select(d => d.PartNumber).OrderBy(p => p));
+
+            AttachedDemoDevice power = demos.Single(d => d.PartNumber == "QTL2300");
+            controller.DemoDeviceSelected(power, power.Versions[0]);
+            PowerMainScreen screen = Application.OpenForms.OfType<PowerMainScreen>().Single();
+            Assert.True(screen.Module.DemoMode);
+            Assert.EndsWith("(Demo Mode)", screen.Text);
+            screen.Close();
+            controller.Close();
+        }
+    }
+}
