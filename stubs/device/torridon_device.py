@@ -23,6 +23,7 @@ HEX) and SERIAL-jtag-algo.bin / SERIAL-jtag-data.bin.
 
 State file: lines `path=value` (`#` comments). `path?` returns the value, `path value` stores it, a
 listed path without a value is an action (`OK`); anything else is `FAIL: 0x10 Unknown command`.
+A line `path value=FAIL: ...` makes the module refuse that set line with that reply.
 A value `@expr` is computed when queried; expr is one of
   if A OP B then X else Y      (OP is one of = != < > <= >=; the else part may be another if)
   X + Y, X - Y, X * Y, X / Y   (operators spaced)
@@ -196,6 +197,8 @@ class Module:
         return lines
 
     def table(self, line):
+        if self.state.get(line.lower(), "").startswith("FAIL"):   # a set the module refuses
+            return [self.state[line.lower()]]
         if line.endswith("?"):
             path = line[:-1].strip().lower()
             return [self.value(path)] if path in self.state else [FAIL]

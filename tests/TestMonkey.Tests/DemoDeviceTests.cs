@@ -21,6 +21,8 @@ namespace TestMonkey.Tests
             PowerMainScreen screen = Application.OpenForms.OfType<PowerMainScreen>().Single();
             Assert.True(screen.Module.DemoMode);
             Assert.EndsWith("(Demo Mode)", screen.Text);
+            // The controls show the config's model values (port 0 "12v" at 12000 mV).
+            Assert.Equal(12000, ((NumericUpDown)screen.Controls.Find("numeric12vDcLevel", true).Single()).Value);
             screen.Close();
             controller.Close();
         }

@@ -175,6 +175,11 @@ namespace TorridonTerminal.Tests
             }
         }
 
+        private static IEnumerable<ToolStripItem> MenuItems(MenuStrip Bar)
+        {
+            return Bar.Items.OfType<ToolStripMenuItem>().SelectMany(I => I.DropDownItems.Cast<ToolStripItem>());
+        }
+
         private TreeGridView Grid { get { return (TreeGridView)Get(S, "listPhysicalDevices"); } }
 
         private TreeGridNode Row(string Serial)
@@ -282,11 +287,11 @@ namespace TorridonTerminal.Tests
                 Call(T, "tsmiChangeDevice_Click", null, null);
                 Assert.True(Until(() => T.IsDisposed) && S.Visible, T.IsDisposed + " " + S.Visible + string.Join(";", Messages));
                 T = Open("QTL2200-01-00001");
-                T.WindowState = FormWindowState.Maximized;
+                // Without a window manager the window stays normal-sized, which Exit saves.
+                Properties.Settings.Default.IsFullScreen = true;
                 Call(T, "tsmiExit_Click", null, null);
-                Assert.True(Properties.Settings.Default.IsFullScreen, "full " + T.WindowState);
-                Assert.True(S.IsDisposed, "selector");
-                Properties.Settings.Default.IsFullScreen = false;
+                Assert.False(Properties.Settings.Default.IsFullScreen);
+                Assert.True(S.IsDisposed);
             });
         }
 
@@ -300,6 +305,7 @@ namespace TorridonTerminal.Tests
                     Call(C, "cmdSettings_Click");
                     SettingsScreen Settings = (SettingsScreen)Get(C, "mOpenSettingsScreen");
                     DataGridView Types = (DataGridView)Get(Settings, "listConnectionTypes");
+                    Assert.True(Types.Columns[0].Width + Types.Columns[1].Width <= Types.ClientSize.Width);
                     int Tcp = Types.Rows.Cast<DataGridViewRow>().First(R => (string)R.Cells[0].Value == "TCP").Index;
                     Call(Settings, "listConnectionTypes_CellContentClick", null, new DataGridViewCellEventArgs(1, Tcp));
                     ((CheckBox)Get(Settings, "cbUdpBroadcastAllowed")).Checked = Pass == 1;
@@ -364,7 +370,7 @@ namespace TorridonTerminal.Tests
             Ui(() =>
             {
                 TerminalMainScreen T = Open("QTL2100-01-00001");
-                Call(T, "cmdScriptRun_Click", null, null);
+                MenuItems((MenuStrip)Get(T, "menuStrip1")).First(I => I.Text == "Script Viewer").PerformClick();
                 ScriptExecuter X = Application.OpenForms.OfType<ScriptExecuter>().Single();
                 RichTextBox Log = (RichTextBox)Get(X, "rtbLog");
                 DialogFile = Script;
@@ -372,9 +378,9 @@ namespace TorridonTerminal.Tests
                 Assert.Equal("source 1:delay?", ((RichTextBox)Get(X, "rtbScript")).Lines[3]);
                 Call(X, "bStep_Click", null, null);
                 Call(X, "bStep_Click", null, null);
-                Assert.Equal("# script\r\n*SERIAL?\r\nQTL2100-01-00001\r\n", Log.Text.Replace("\n", "\r\n").Replace("\r\r", "\r"));
+                Assert.Equal("# script\n*SERIAL?\nQTL2100-01-00001\n", Log.Text.Replace("\r", ""));
                 Call(X, "bRun_Click", null, null);
-                Assert.True(Until(() => Log.Text.Contains("source 1:delay?\n200uS")), Log.Text);
+                Assert.True(Until(() => Log.Text.Replace("\r", "").EndsWith("source 1:delay?\n200uS\n")));
                 Call(X, "bStop_Click", null, null);
                 Assert.True(T.Enabled);
                 DialogFile = Saved;
@@ -387,11 +393,13 @@ namespace TorridonTerminal.Tests
         }
 
         [Fact]
-        public void HelpVersion_ShowsTheProductVersion()
+        public void HelpVersion_FromTheSelectorMenu_ShowsTheVersion()
         {
             Ui(() =>
             {
-                C.cmdShowVersion_Click();
+                MenuStrip Bar = (MenuStrip)Get(S, "msToolbar");
+                Assert.All(Bar.Items.Cast<ToolStripItem>(), I => Assert.True(I.Visible));
+                MenuItems(Bar).First(I => I.Name == "cmdShowVersion").PerformClick();
                 Assert.Equal(new[] { "Version: 1.0.0" }, Messages);
             });
         }
