@@ -12,7 +12,10 @@ namespace Renmeza.Tests
     /// <summary>
     /// Device discovery through LocateDevices against the device stand-in (stubs/device), which
     /// this test starts on loopback addresses. Run inside the private network namespace (.ci/run).
+    /// Each new LocateDevices resets the static device-communication locks, so the classes that
+    /// create one share a collection and do not run side by side.
     /// </summary>
+    [Collection("LocateDevices")]
     public class DiscoveryTests : IDisposable
     {
         Process mStandIn;

@@ -13,6 +13,7 @@ namespace Renmeza.Tests
     /// The Updater's jobs through its MainForm against the device stand-in, which writes what a
     /// bootload leaves in a module to its dump folder. Runs inside the private network namespace.
     /// </summary>
+    [Collection("LocateDevices")]
     public class UpdaterTests : IDisposable
     {
         const string Pic32Hex = ":020000041D00DD\n:10000000101112131415161718191A1B1C1D1E1F78\n:10001000202122232425262728292A2B2C2D2E2F68\n:00000001FF\n";
