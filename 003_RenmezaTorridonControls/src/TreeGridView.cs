@@ -151,6 +151,17 @@ namespace Renmeza.Controls.TreeGrid
         }
 
         /// <summary>
+        /// A cell with no value shows its column's NullValue image, as on Windows; Mono's image
+        /// cells ignore NullValue (and its inherited style replaces it with "") and draw a red X.
+        /// </summary>
+        protected override void OnCellFormatting(DataGridViewCellFormattingEventArgs e)
+        {
+            base.OnCellFormatting(e);
+            object mNullValue = Columns[e.ColumnIndex].DefaultCellStyle.NullValue;
+            if (!e.FormattingApplied && e.Value == null && mNullValue is Image) { e.Value = mNullValue; e.FormattingApplied = true; }
+        }
+
+        /// <summary>
         /// A press on a tree cell's glyph toggles its node before the grid handles the press.
         /// </summary>
         protected override void OnMouseDown(MouseEventArgs e)

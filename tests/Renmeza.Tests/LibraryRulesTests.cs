@@ -82,5 +82,16 @@ namespace Renmeza.Tests
             Assert.False(new FpgaVersionNumber("4.0").LessOrEqual(new FpgaVersionNumber("3.99")));
             Assert.True(new FpgaVersionNumber("x").LessThan(new FpgaVersionNumber("0.0")));
         }
+
+        [Fact]
+        public void TreeGridImageCellWithoutValueShowsColumnNullValue()
+        {
+            var blank = new System.Drawing.Bitmap(1, 1);
+            var grid = new Renmeza.Controls.TreeGrid.TreeGridView();
+            grid.Columns.Add(new System.Windows.Forms.DataGridViewImageColumn());
+            grid.Columns[0].DefaultCellStyle.NullValue = blank;
+            grid.Nodes.Add();
+            Assert.Same(blank, grid.Rows[0].Cells[0].FormattedValue);
+        }
     }
 }
