@@ -14,6 +14,7 @@ namespace TestMonkey
     {
         TorridonMuxModule mModule;
         MuxConnectionDisplay displayConnections;
+        Timer timerStatus;
 
         public MuxMainScreen(TorridonMuxModule Module, InternalController ParentClass) : base(Module, ParentClass)
         {
@@ -22,6 +23,16 @@ namespace TestMonkey
             displayConnections.Dock = DockStyle.Fill;
             displayConnections.MuxModule = mModule;
             Controls.Add(displayConnections);
+            MenuStrip menuMain = new MenuStrip();
+            menuMain.Items.Add(new ToolStripMenuItem("&File", null, new ToolStripMenuItem("&Change Device", null, cmdChangeDevice_Click, "cmdChangeDevice"),
+                new ToolStripSeparator(), new ToolStripMenuItem("E&xit", null, delegate { Close(); }, "cmdExit")));
+            // The log and the version are the controller's own Tools and Help entries.
+            menuMain.Items.Add(new ToolStripMenuItem("&Tools", null, new ToolStripMenuItem("Open Debug Log", null, delegate { mControllerClass.cmdShowDebugLog.PerformClick(); }, "cmdShowDebugLog")));
+            menuMain.Items.Add(new ToolStripMenuItem("&Help", null, new ToolStripMenuItem("&Version", null, delegate { mControllerClass.cmdShowVersion.PerformClick(); }, "cmdShowVersion")));
+            Controls.Add(menuMain);
+            MainMenuStrip = menuMain;
+            timerStatus = new Timer { Interval = 1000 };
+            timerStatus.Tick += timerStatus_Tick;
             Icon = Properties.Resources.TestMonkey;
             Load += OnLoad;
         }
@@ -38,10 +49,35 @@ namespace TestMonkey
             return res.Status == CommandResponse_Status.OK;
         }
 
+        private void cmdChangeDevice_Click(object sender, EventArgs e)
+        {
+            if (MessageBox.Show("This will close the currently connected module", "Close Current Device?", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
+            {
+                mModule.Device.CloseConnection();
+                mControllerClass.ChildFormChangeModule(this);
+            }
+        }
+
+        /// <summary>
+        /// One check at a time. A module that no longer answers is handled as the controller handles
+        /// a command timeout: the link is closed, then reopened or the disconnect choices shown. A
+        /// closing form is not checked again.
+        /// </summary>
+        private void timerStatus_Tick(object sender, EventArgs e)
+        {
+            timerStatus.Enabled = false;
+            if (!mFormClosing && mConnected && !mModule.DemoMode && !mModule.Device.CheckComms())
+            {
+                mModule.Device.CloseConnection();
+                DeviceConnectionsLost(mModule.Device, new List<EnumeratedDeviceTarget> { mModule.Device.DeviceTarget });
+            }
+            timerStatus.Enabled = !mFormClosing;
+        }
+
         protected internal override void StopAllTimers()
         {
-            // The mux screen runs no timers, so there is nothing for RestoreAllTimers to restart.
-            mPreviousEnabledStates = new Dictionary<Timer, bool>();
+            mPreviousEnabledStates = new Dictionary<Timer, bool> { { timerStatus, timerStatus.Enabled } };
+            timerStatus.Enabled = false;
         }
 
         public override void DeviceDisconnected()
@@ -73,6 +109,7 @@ namespace TestMonkey
             }
             newModule.Device.TimeoutHasBeenFlagged = false;
             Module = newModule;
+            mModule.ScriptLineSent += LogEventMessage;
             this.Text = this.Text.Replace(" (Demo Mode)", "");
             if (!SyncAllFromDevice())
                 MessageBox.Show(this, "Failed to Sync from the Module", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -101,6 +138,7 @@ namespace TestMonkey
                 if (!SyncAllFromDevice())
                     ExceptionThrown("Error - Failed to sync correctly", true, null);
                 mFormLoading = false;
+                timerStatus.Enabled = true;
             }
             catch (Exception ex)
             {

@@ -10,7 +10,7 @@ namespace TestMonkey.Tests
     {
         // Issue 5 job 2: the demo list has a row per shipped config, and opening one runs its screen on the model.
         [Fact]
-        public void DemoPowerModuleOpensOnItsModel()
+        public void DemoPowerModuleOpensOnItsModel() => BreakerFixture.Ui(() =>
         {
             InternalController controller = new InternalController();
             var demos = controller.LoadDemoDevices();
@@ -25,6 +25,6 @@ namespace TestMonkey.Tests
             Assert.Equal(12000, ((NumericUpDown)screen.Controls.Find("numeric12vDcLevel", true).Single()).Value);
             screen.Close();
             controller.Close();
-        }
+        });
     }
 }
