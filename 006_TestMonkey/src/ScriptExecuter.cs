@@ -515,11 +515,13 @@ namespace TestMonkey
                     case (CommsLogLine_Type.Send):
                     case (CommsLogLine_Type.Response):
                         {
+                            // Lines end in a bare \n: GetLineStartPos counts one separator
+                            // character per line (Mono's RichTextBox keeps both of \r\n).
                             if (rtbScript.Text.EndsWith("\n") == false)
                             {
-                                rtbScript.AppendText("\r\n");
+                                rtbScript.AppendText("\n");
                             }
-                            rtbScript.AppendText(NewLine.Text + "\r\n");
+                            rtbScript.AppendText(NewLine.Text + "\n");
                             // Caps the recorded script at 1000 lines by deleting the first line.
                             if (rtbScript.Lines.Length > 1000)
                             {
@@ -840,7 +842,7 @@ namespace TestMonkey
                     while(In.EndOfStream == false)
                     {
                         string NewLine = In.ReadLine();
-                        rtbScript.AppendText(NewLine + "\r\n");
+                        rtbScript.AppendText(NewLine + "\n");
                     }
                     FormatAllScript();
                     rtbScript.SelectionStart = 0;

@@ -16,8 +16,6 @@ using Renmeza.Torridon.Helpers;
 using Renmeza.Torridon.ModuleSelector;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace TestMonkey.Tests
 {
     /// <summary>
@@ -71,13 +69,13 @@ namespace TestMonkey.Tests
 
         BreakerMainScreen Open(string Serial)
         {
+            C.SelectionScreen.Show();
             TreeGridView grid = (TreeGridView)Get(C.SelectionScreen, "listPhysicalDevices");
             Func<DataGridViewRow> row = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(R => R.Tag is AttachedDevice && ((AttachedDevice)R.Tag).IdentityInfo.PrimarySerialNumber == Serial);
             Assert.True(Until(() => row() != null));
             grid.ClearSelection();
             row().Selected = true;
             Call(C.SelectionScreen, "bConnect_Click", null, null);
-            Console.WriteLine("DBG " + string.Join("|", Messages) + " forms " + string.Join(",", Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name + ":" + x.Text)));
             return Application.OpenForms.OfType<BreakerMainScreen>().Single(S => S.Module.Device.IdentityInfo.PrimarySerialNumber == Serial);
         }
 
@@ -105,6 +103,7 @@ namespace TestMonkey.Tests
                 foreach (Form F in Application.OpenForms.Cast<Form>().ToList()) F.Close();
                 C.InternalController_FormClosing(null, null);
                 C.Close();
+                C.mNotifyApp.Dispose(); // shown by a FAIL reply; left to its finalizer it hangs the runner
             });
             mStandIn.Kill();
         }
@@ -152,7 +151,7 @@ namespace TestMonkey.Tests
 
         static T G<T>(object O, string Name) { return (T)BreakerFixture.Get(O, Name); }
         static void Click(object O, string Name) { BreakerFixture.Get(O, Name).GetType().GetMethod("PerformClick").Invoke(BreakerFixture.Get(O, Name), null); }
-        static string Dev(BreakerMainScreen S, string Line) { return S.Module.Device.ExecuteTerminalCommand(Line).TerminalResponse[0]; }
+        static string Dev(BreakerMainScreen S, string Line) { var R = S.Module.Device.ExecuteTerminalCommand(Line); return R.Success ? R.TerminalResponse[0] : R.Error; }
         static List<TimingSource> Sources(BreakerMainScreen S) { return G<List<TimingSource>>(S, "mSources"); }
         static string Cell(BreakerMainScreen S, string Tree, string Row, int Col) { return G<TreeGridView>(S, Tree).Rows.Cast<DataGridViewRow>().First(R => (string)R.Cells[0].Value == Row).Cells[Col].Value.ToString(); }
 
@@ -286,6 +285,7 @@ namespace TestMonkey.Tests
             Assert.Equal(new[] { "3", "30" }, new[] { "signal TX1:source?", "source 6:bounce:duty?" }.Select(L => Dev(S, L)));
             Assert.Contains("OK", G<RichTextBox>(X, "rtbLog").Text);
             F.DialogFile = Path.Combine(BreakerFixture.Dir, "script2.txt");
+            File.Delete(F.DialogFile);
             BreakerFixture.Call(X, "cmdSave_Click", null, null);
             Assert.StartsWith("signal TX1:source 3\r\nsource 6:bounce:duty 30", File.ReadAllText(F.DialogFile));
             X.Close();
