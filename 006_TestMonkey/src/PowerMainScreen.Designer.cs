@@ -101,6 +101,14 @@ namespace TestMonkey
             this.labOutModeValue = new System.Windows.Forms.Label();
             this.timerStatus = new System.Windows.Forms.Timer(this.components);
             this.timerPushGraph = new System.Windows.Forms.Timer(this.components);
+            this.menuMain = new System.Windows.Forms.MenuStrip();
+            this.menuFile = new System.Windows.Forms.ToolStripMenuItem();
+            this.cmdChangeDevice = new System.Windows.Forms.ToolStripMenuItem();
+            this.cmdExit = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuTools = new System.Windows.Forms.ToolStripMenuItem();
+            this.cmdOutputPatternEditor = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuHelp = new System.Windows.Forms.ToolStripMenuItem();
+            this.cmdShowVersion = new System.Windows.Forms.ToolStripMenuItem();
             this.flowMain.SuspendLayout();
             this.groupPowerOutput.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numeric12vDcLevel)).BeginInit();
@@ -171,9 +179,11 @@ namespace TestMonkey
             this.bPowerUp.AutoSize = true;
             this.bPowerUp.Name = "bPowerUp";
             this.bPowerUp.Text = "Power Up";
+            this.bPowerUp.Click += new System.EventHandler(this.bPowerUp_Click);
             this.bPowerDown.AutoSize = true;
             this.bPowerDown.Name = "bPowerDown";
             this.bPowerDown.Text = "Power Down";
+            this.bPowerDown.Click += new System.EventHandler(this.bPowerDown_Click);
             // 
             // groupMeasurements
             // 
@@ -536,15 +546,37 @@ namespace TestMonkey
             // timerStatus
             // 
             this.timerStatus.Interval = 1000;
+            this.timerStatus.Tick += new System.EventHandler(this.timerStatus_Tick);
             // 
             // timerPushGraph
             // 
             this.timerPushGraph.Interval = 500;
             // 
+            // menuMain
+            // 
+            this.menuMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuTools, this.menuHelp });
+            this.menuMain.Name = "menuMain";
+            this.menuFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.cmdChangeDevice, this.cmdExit });
+            this.menuFile.Text = "&File";
+            this.cmdChangeDevice.Text = "&Change Device";
+            this.cmdChangeDevice.Click += new System.EventHandler(this.cmdChangeDevice_Click);
+            this.cmdExit.Text = "E&xit";
+            this.cmdExit.Click += new System.EventHandler(this.cmdExit_Click);
+            this.menuTools.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.cmdOutputPatternEditor });
+            this.menuTools.Text = "&Tools";
+            this.cmdOutputPatternEditor.Text = "&Output Pattern Editor";
+            this.cmdOutputPatternEditor.Click += new System.EventHandler(this.cmdOutputPatternEditor_Click);
+            this.menuHelp.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.cmdShowVersion });
+            this.menuHelp.Text = "&Help";
+            this.cmdShowVersion.Text = "&Version";
+            this.cmdShowVersion.Click += new System.EventHandler(this.cmdShowVersion_Click);
+            // 
             // PowerMainScreen
             // 
             this.ClientSize = new System.Drawing.Size(1000, 640);
             this.Controls.Add(this.flowMain);
+            this.Controls.Add(this.menuMain);
+            this.MainMenuStrip = this.menuMain;
             this.Icon = global::TestMonkey.Properties.Resources.TestMonkey;
             this.Name = "PowerMainScreen";
             this.Text = "TestMonkey 2";
@@ -663,5 +695,13 @@ namespace TestMonkey
         private System.Windows.Forms.Label labOutModeValue;
         private System.Windows.Forms.Timer timerStatus;
         private System.Windows.Forms.Timer timerPushGraph;
+        private System.Windows.Forms.MenuStrip menuMain;
+        private System.Windows.Forms.ToolStripMenuItem menuFile;
+        private System.Windows.Forms.ToolStripMenuItem cmdChangeDevice;
+        private System.Windows.Forms.ToolStripMenuItem cmdExit;
+        private System.Windows.Forms.ToolStripMenuItem menuTools;
+        private System.Windows.Forms.ToolStripMenuItem cmdOutputPatternEditor;
+        private System.Windows.Forms.ToolStripMenuItem menuHelp;
+        private System.Windows.Forms.ToolStripMenuItem cmdShowVersion;
         }
     }

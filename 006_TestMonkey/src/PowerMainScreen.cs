@@ -852,13 +852,67 @@ namespace TestMonkey
                 mModule.ScriptLineSent += LogEventMessage;
 
                 this.Text = "TestMonkey 2 - " + mModule.Device.IdentityInfo.PrimarySerialNumber + " - " + mModule.IdentityInfo.Name + (mModule.DemoMode ? " (Demo Mode)" : "");
-                SyncAllFromDevice();
+                // The measurements are polled only once the screen holds the device's values.
+                timerStatus.Enabled = SyncAllFromDevice();
                 mFormLoading = false;
                 }
             catch (Exception ex)
                 {
                 ExceptionThrown("Error on load of screen", true, ex);
                 }
+            }
+
+        private void timerStatus_Tick(object sender, EventArgs e)
+            {
+            // One poll at a time; a closing form is not polled again.
+            timerStatus.Enabled = false;
+            UpdateAllMeasurements();
+            timerStatus.Enabled = !mFormClosing;
+            }
+
+        private void bPowerUp_Click(object sender, EventArgs e)
+            {
+            // The buttons show the state the module accepted.
+            LogCmdResponse(mModule.SetPowerUpState(true));
+            UpdateScreenControls();
+            UpdateAllMeasurements();
+            }
+
+        private void bPowerDown_Click(object sender, EventArgs e)
+            {
+            LogCmdResponse(mModule.SetPowerUpState(false));
+            UpdateScreenControls();
+            UpdateAllMeasurements();
+            }
+
+        private void cmdOutputPatternEditor_Click(object sender, EventArgs e)
+            {
+            // One editor per screen; it edits the model's pattern lists and closes with the screen.
+            if (mOutputEditor == null || mOutputEditor.IsDisposed)
+                {
+                mOutputEditor = new PowerPatternEditor(this, mModule.Model_GetPort(1).OutputPattern, mModule.Model_GetPort(0).OutputPattern);
+                mOutputEditor.Show(this);
+                }
+            mOutputEditor.Activate();
+            }
+
+        private void cmdChangeDevice_Click(object sender, EventArgs e)
+            {
+            if (MessageBox.Show("This will close the currently connected module", "Close Current Device?", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
+                {
+                mModule.Device.CloseConnection();
+                mControllerClass.ChildFormChangeModule(this);
+                }
+            }
+
+        private void cmdExit_Click(object sender, EventArgs e)
+            {
+            Close();
+            }
+
+        private void cmdShowVersion_Click(object sender, EventArgs e)
+            {
+            MessageBox.Show("Version: " + Application.ProductVersion.ToString(), "Software Version", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 
         //property overrides, this enforces the type of the base class

@@ -28,6 +28,8 @@ namespace TestMonkey
             this.label10 = new System.Windows.Forms.Label();
             this.numericRunCount = new System.Windows.Forms.NumericUpDown();
             this.comboRunMode = new System.Windows.Forms.ComboBox();
+            this.bLoadPattern = new System.Windows.Forms.Button();
+            this.bSyncPattern = new System.Windows.Forms.Button();
             this.tableLayoutPanel1 = new Renmeza.Torridon.Controls.BufferedLayoutPanel();
             this.tableLayoutPanel3 = new Renmeza.Torridon.Controls.BufferedLayoutPanel();
             this.lab5V = new System.Windows.Forms.Label();
@@ -181,6 +183,22 @@ namespace TestMonkey
             this.comboRunMode.Size = new System.Drawing.Size(99, 21);
             this.comboRunMode.TabIndex = 26;
             this.comboRunMode.SelectedIndexChanged += new System.EventHandler(this.comboRunMode_SelectedIndexChanged);
+            // 
+            // bLoadPattern
+            // 
+            this.bLoadPattern.Location = new System.Drawing.Point(260, 48);
+            this.bLoadPattern.Name = "bLoadPattern";
+            this.bLoadPattern.Size = new System.Drawing.Size(75, 23);
+            this.bLoadPattern.Text = "Load";
+            this.bLoadPattern.Click += new System.EventHandler(this.bLoadPattern_Click);
+            // 
+            // bSyncPattern
+            // 
+            this.bSyncPattern.Location = new System.Drawing.Point(341, 48);
+            this.bSyncPattern.Name = "bSyncPattern";
+            this.bSyncPattern.Size = new System.Drawing.Size(75, 23);
+            this.bSyncPattern.Text = "Sync";
+            this.bSyncPattern.Click += new System.EventHandler(this.bSyncPattern_Click);
             // 
             // tableLayoutPanel1
             // 
@@ -463,6 +481,8 @@ namespace TestMonkey
             this.Controls.Add(this.label10);
             this.Controls.Add(this.numericRunCount);
             this.Controls.Add(this.comboRunMode);
+            this.Controls.Add(this.bLoadPattern);
+            this.Controls.Add(this.bSyncPattern);
             this.Controls.Add(this.tableLayoutPanel1);
             this.Controls.Add(this.menuStrip1);
             this.DoubleBuffered = true;
@@ -524,6 +544,8 @@ namespace TestMonkey
         private System.Windows.Forms.Label label10;
         private System.Windows.Forms.NumericUpDown numericRunCount;
         private System.Windows.Forms.ComboBox comboRunMode;
+        private System.Windows.Forms.Button bLoadPattern;
+        private System.Windows.Forms.Button bSyncPattern;
         private System.Windows.Forms.Label lab5V;
         private System.Windows.Forms.Label lab12V;
     }

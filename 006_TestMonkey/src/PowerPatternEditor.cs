@@ -198,7 +198,7 @@ namespace TestMonkey
 
                 string text;
 
-                StreamReader reader = new StreamReader(FilePath);
+                using StreamReader reader = new StreamReader(FilePath);
                 // Lines are trimmed of spaces and commas and lowercased before any comparison, so
                 // "@END,,," reads as "@end".
                 text = reader.ReadLine().Trim(' ', ',').ToLower();
@@ -562,9 +562,9 @@ namespace TestMonkey
             // only change what is displayed.
             mInternalEdit = true;
 
-            // Existing rows are overwritten in place, and rows are added only when the list is
-            // longer than the grid. For added rows, the RowsAdded handler then rewrites the number
-            // column.
+            // Existing rows are overwritten in place, rows are added when the list is longer than
+            // the grid and dropped when it is shorter. For added rows, the RowsAdded handler then
+            // rewrites the number column.
             foreach (PowerModulePatternPoint point in this.m5vPoints)
             {
                 if (this.gridPattern5v.Rows.Count > index)
@@ -580,6 +580,7 @@ namespace TestMonkey
                 }
                 index++;
             }
+            while (this.gridPattern5v.Rows.Count > index) this.gridPattern5v.Rows.RemoveAt(index);
 
             index = 0;
 
@@ -598,6 +599,7 @@ namespace TestMonkey
                 }
                 index++;
             }
+            while (this.gridPattern12v.Rows.Count > index) this.gridPattern12v.Rows.RemoveAt(index);
             mInternalEdit = false;
         }
 
