@@ -55,7 +55,7 @@ namespace TestMonkey.Tests
             mStandIn.StandardOutput.ReadLine();
             Ui(() =>
             {
-                C = new InternalController();
+                C = NewController();
                 C.SelectionScreen.SoftwareChecked = DateTime.Now;
                 C.SelectionScreen.Show();
                 mAnswer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -106,6 +106,20 @@ namespace TestMonkey.Tests
                 C.mNotifyApp.Dispose(); // shown by a FAIL reply; left to its finalizer it hangs the runner
             });
             mStandIn.Kill();
+        }
+
+        static string sLastStart;
+
+        /// <summary>
+        /// Each InternalController opens a debug log named after the second it starts in; a second one
+        /// started in the same second can't open that file and waits on a message box, so starts are
+        /// kept a second apart.
+        /// </summary>
+        public static InternalController NewController()
+        {
+            while (DateTime.Now.ToString("HH-mm-ss") == sLastStart) Thread.Sleep(50);
+            sLastStart = DateTime.Now.ToString("HH-mm-ss");
+            return new InternalController();
         }
 
         public static void Ui(Action Body)

@@ -12,7 +12,7 @@ namespace TestMonkey.Tests
         [Fact]
         public void DemoPowerModuleOpensOnItsModel() => BreakerFixture.Ui(() =>
         {
-            InternalController controller = new InternalController();
+            InternalController controller = BreakerFixture.NewController();
             var demos = controller.LoadDemoDevices();
             Assert.Equal(new[] { "QTL2100", "QTL2200", "QTL2300" }, demos.Select(d => d.PartNumber).OrderBy(p => p));
 

@@ -28,7 +28,7 @@ namespace TestMonkey.Tests
             {
                 BreakerFixture.Ui(() =>
                 {
-                    InternalController C = new InternalController();
+                    InternalController C = BreakerFixture.NewController();
                     C.SelectionScreen.SoftwareChecked = DateTime.Now;
                     C.SelectionScreen.Show();
                     TreeGridView grid = (TreeGridView)BreakerFixture.Get(C.SelectionScreen, "listPhysicalDevices");

@@ -34,7 +34,7 @@ namespace TestMonkey.Tests
             mStandIn.StandardOutput.ReadLine();
             BreakerFixture.Ui(() =>
             {
-                C = new InternalController();
+                C = BreakerFixture.NewController();
                 C.SelectionScreen.SoftwareChecked = DateTime.Now;
                 C.SelectionScreen.Show();
                 mAnswer = new Timer { Interval = 100 };
