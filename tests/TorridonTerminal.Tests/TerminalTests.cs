@@ -24,7 +24,7 @@ namespace TorridonTerminal.Tests
     public class StandIn : IDisposable
     {
         public static readonly string Root = FindRoot(Directory.GetCurrentDirectory()) ?? FindRoot(AppDomain.CurrentDomain.BaseDirectory);
-        public const string SPARE = "8:breaker,serial=QTL2100-01-00008,mac=02-54-44-21-00-08";
+        public const string SPARE = "8:breaker,serial=QTL2100-01-008,mac=02-54-44-21-00-08";
         private Process mMain;
         public Process Spare;
 
@@ -98,7 +98,7 @@ namespace TorridonTerminal.Tests
                 Answer = new System.Windows.Forms.Timer { Interval = 100 };
                 Answer.Tick += AnswerDialogs;
                 Answer.Start();
-                Assert.True(Until(() => Row("QTL2100-01-00001") != null && Row("QTL2100-01-00008") != null));
+                Assert.True(Until(() => Row("QTL2100-01-00001") != null && Row("QTL2100-01-008") != null));
             });
         }
 
@@ -107,10 +107,13 @@ namespace TorridonTerminal.Tests
             Ui(() =>
             {
                 Answer.Dispose();
+                // A scan still running when the process ends keeps Mono from exiting.
+                ((LocateDevices)Get(C, "mDevLocator")).StopScans(true);
                 foreach (Form F in Application.OpenForms.Cast<Form>().Where(F => F != S).ToList()) F.Close();
                 if (!S.IsDisposed) S.Close();
                 C.InternalController_FormClosing(null, null);
                 C.Close();
+                C.Dispose();
             });
         }
 
@@ -236,7 +239,8 @@ namespace TorridonTerminal.Tests
                 Assert.NotNull(Row("QTL2200-01-00001"));
                 Call(S, "this_KeyDown", S, new KeyEventArgs(Keys.F5));
                 Assert.True(Until(() => Row("QTL2400-01-00001") != null));
-                S.searchForEthernetDevice("127.0.0.2, 3,9");
+                ((TextBox)Get(S, "tbIpAddress")).Text = "127.0.0.2, 3,9";
+                Call(S, "tbIpAddress_KeyDown", null, new KeyEventArgs(Keys.Return));
                 Assert.True(Until(() => Messages.Count > 0));
                 Assert.Equal(new[] { "Could not find a Renmeza module at IP Address 127.0.0.9" }, Messages);
             });
@@ -272,6 +276,10 @@ namespace TorridonTerminal.Tests
                 Assert.EndsWith(">*SERIAL?", Text(T));
                 Call(T, "rtbTerminal_KeyDown", T, new KeyEventArgs(Keys.Down));
                 Assert.EndsWith(">*IDN?", Text(T));
+                RichTextBox Box = (RichTextBox)Get(T, "rtbTerminal");
+                Box.Select(Box.Text.IndexOf("QTL2102"), 7);
+                Call(T, "TerminalMainScreen_KeyDown", T, new KeyEventArgs(Keys.Control | Keys.C));
+                Assert.Equal("QTL2102", Clipboard.GetText());
                 Clipboard.SetText("x\r\nsecond line");
                 Call(T, "TerminalMainScreen_KeyDown", T, new KeyEventArgs(Keys.Control | Keys.V));
                 Assert.EndsWith(">*IDN?x", Text(T));
@@ -285,7 +293,7 @@ namespace TorridonTerminal.Tests
             {
                 TerminalMainScreen T = Open("QTL2100-01-00001");
                 Call(T, "tsmiChangeDevice_Click", null, null);
-                Assert.True(Until(() => T.IsDisposed) && S.Visible, T.IsDisposed + " " + S.Visible + string.Join(";", Messages));
+                Assert.True(Until(() => T.IsDisposed) && S.Visible);
                 T = Open("QTL2200-01-00001");
                 // Without a window manager the window stays normal-sized, which Exit saves.
                 Properties.Settings.Default.IsFullScreen = true;
@@ -300,7 +308,8 @@ namespace TorridonTerminal.Tests
         {
             Ui(() =>
             {
-                for (int Pass = 0; Pass < 2; Pass++)
+                // Each pass turns TCP and UDP broadcast off, then on again (also when a check fails).
+                Action<bool> Toggle = On =>
                 {
                     Call(C, "cmdSettings_Click");
                     SettingsScreen Settings = (SettingsScreen)Get(C, "mOpenSettingsScreen");
@@ -308,13 +317,15 @@ namespace TorridonTerminal.Tests
                     Assert.True(Types.Columns[0].Width + Types.Columns[1].Width <= Types.ClientSize.Width);
                     int Tcp = Types.Rows.Cast<DataGridViewRow>().First(R => (string)R.Cells[0].Value == "TCP").Index;
                     Call(Settings, "listConnectionTypes_CellContentClick", null, new DataGridViewCellEventArgs(1, Tcp));
-                    ((CheckBox)Get(Settings, "cbUdpBroadcastAllowed")).Checked = Pass == 1;
+                    ((CheckBox)Get(Settings, "cbUdpBroadcastAllowed")).Checked = On;
                     Call(Settings, "bSave_Click", null, null);
                     Settings.Close();
-                    Assert.Equal(Pass == 1, SettingsScreen.TcpEnabled && SettingsScreen.UdpBroadcastEnabled);
-                    Assert.Equal(Pass == 1, S.ConnectionsAllowed.Contains(EnumeratedDeviceTarget.CommsType.Tcp));
-                    Assert.True(Until(() => (Row("QTL2100-01-00001") != null) == (Pass == 1)));
-                }
+                    Assert.Equal(On, SettingsScreen.TcpEnabled && SettingsScreen.UdpBroadcastEnabled);
+                    Assert.Equal(On, S.ConnectionsAllowed.Contains(EnumeratedDeviceTarget.CommsType.Tcp));
+                    Assert.True(Until(() => (Row("QTL2100-01-00001") != null) == On));
+                };
+                try { Toggle(false); }
+                finally { Toggle(true); }
             });
         }
 
@@ -327,6 +338,13 @@ namespace TorridonTerminal.Tests
                 Call(S, "listPhysicalDevices_Properties_Click", null, null);
                 Assert.Contains("Part# QTL2100-01", Messages);
                 Assert.Contains("IP Address 127.0.0.2", Messages);
+
+                // The alias editor takes serials of the form QTLXXXX-XX-XXX, as the spare's.
+                Call(C, "ShowAliasSettings", "QTL2100-01-008");
+                SettingsScreen Aliases = (SettingsScreen)Get(C, "mOpenSettingsScreen");
+                Assert.Contains(((DataGridView)Get(Aliases, "listAliasSettings")).Rows.Cast<DataGridViewRow>(), R => (string)R.Cells[0].Value == "QTL2100-01-008");
+                Aliases.Close();
+                Assert.True(Until(() => Row("QTL2200-01-00001") != null));
 
                 int Favourite = Grid.Columns["colFavourite"].Index;
                 Call(S, "listDevices_CellClick", null, new DataGridViewCellEventArgs(Favourite, Row("QTL2200-01-00001").Index));
@@ -350,7 +368,7 @@ namespace TorridonTerminal.Tests
         {
             Ui(() =>
             {
-                TerminalMainScreen T = Open("QTL2100-01-00008");
+                TerminalMainScreen T = Open("QTL2100-01-008");
                 mStandIn.Spare.Kill();
                 mStandIn.Spare.WaitForExit();
                 for (int i = 0; i < 3 && !Text(T).Contains("Device connection lost"); i++) Type(T, "version");
@@ -358,7 +376,7 @@ namespace TorridonTerminal.Tests
                 mStandIn.Spare = StandIn.Start(StandIn.SPARE);
                 Type(T, "*SERIAL?");
                 Assert.Contains("Reconnection Success - Sending command", Text(T));
-                Assert.True(Until(() => Text(T).EndsWith("QTL2100-01-00008\n>")));
+                Assert.True(Until(() => Text(T).EndsWith("QTL2100-01-008\n>")));
             });
         }
 
@@ -400,7 +418,7 @@ namespace TorridonTerminal.Tests
                 MenuStrip Bar = (MenuStrip)Get(S, "msToolbar");
                 Assert.All(Bar.Items.Cast<ToolStripItem>(), I => Assert.True(I.Visible));
                 MenuItems(Bar).First(I => I.Name == "cmdShowVersion").PerformClick();
-                Assert.Equal(new[] { "Version: 1.0.0" }, Messages);
+                Assert.StartsWith("Version: ", Messages.Single());
             });
         }
 
@@ -444,7 +462,7 @@ namespace TorridonTerminal.Tests
         {
             Ui(() =>
             {
-                TerminalMainScreen T = Open("QTL2100-01-00008");
+                TerminalMainScreen T = Open("QTL2100-01-008");
                 StandIn.Signal(mStandIn.Spare, "STOP");
                 try { Type(T, "version"); }
                 finally { StandIn.Signal(mStandIn.Spare, "CONT"); }

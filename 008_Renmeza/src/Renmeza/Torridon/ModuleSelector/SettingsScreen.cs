@@ -191,12 +191,13 @@ namespace Renmeza.Torridon.ModuleSelector
                         }
 
                     // When the serial number is not listed, a trailing row with an empty serial
-                    // number is reused, otherwise a new row is appended.
+                    // number is reused, otherwise a new row is appended. The grid's new-row
+                    // placeholder keeps no value set in code (Mono), so it is never reused.
                     if (!lFound)
                         {
                         if (listAliasSettings.Rows.Count > 0)
                             {
-                            if (listAliasSettings.Rows[listAliasSettings.Rows.Count-1].Cells[0].Value != null && listAliasSettings.Rows[listAliasSettings.Rows.Count-1].Cells[0].Value.ToString() != "")
+                            if (listAliasSettings.Rows[listAliasSettings.Rows.Count-1].IsNewRow || listAliasSettings.Rows[listAliasSettings.Rows.Count-1].Cells[0].Value != null && listAliasSettings.Rows[listAliasSettings.Rows.Count-1].Cells[0].Value.ToString() != "")
                                 {
                                 j = listAliasSettings.Rows.Add(SerialNumber, "");
                                 listAliasSettings.Rows[j].Selected = true;
