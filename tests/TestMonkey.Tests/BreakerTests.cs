@@ -118,8 +118,9 @@ namespace TestMonkey.Tests
         public static InternalController NewController()
         {
             while (DateTime.Now.ToString("HH-mm-ss") == sLastStart) Thread.Sleep(50);
+            InternalController C = new InternalController();
             sLastStart = DateTime.Now.ToString("HH-mm-ss");
-            return new InternalController();
+            return C;
         }
 
         public static void Ui(Action Body)
