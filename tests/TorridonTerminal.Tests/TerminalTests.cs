@@ -107,13 +107,13 @@ namespace TorridonTerminal.Tests
             Ui(() =>
             {
                 Answer.Dispose();
-                // A scan still running when the process ends keeps Mono from exiting.
-                ((LocateDevices)Get(C, "mDevLocator")).StopScans(true);
                 foreach (Form F in Application.OpenForms.Cast<Form>().Where(F => F != S).ToList()) F.Close();
                 if (!S.IsDisposed) S.Close();
                 C.InternalController_FormClosing(null, null);
                 C.Close();
                 C.Dispose();
+                // A scan still running when the process ends keeps Mono from exiting.
+                ((LocateDevices)Get(C, "mDevLocator")).StopScans(true);
             });
         }
 
