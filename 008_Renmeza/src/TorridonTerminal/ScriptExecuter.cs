@@ -799,7 +799,7 @@ namespace TorridonTerminal
         private void bStep_Click(object sender, EventArgs e)
         {
             //Execuite the test line
-            if (mDevice.ConnectionType != Device_ConnectionType.DEMO)
+            if (mDevice.ConnectionType != Device_ConnectionType.None)
             {
                 if (mScriptExecuteLine < rtbScript.Lines.Length)
                 {
@@ -851,7 +851,7 @@ namespace TorridonTerminal
         private void bRun_Click(object sender, EventArgs e)
         {
             //Execuite the test line
-            if (this.mDevice.ConnectionType != Device_ConnectionType.DEMO)
+            if (this.mDevice.ConnectionType != Device_ConnectionType.None)
             {
                 // An empty script is checked first, then an execute point past the end. A run
                 // always goes to the last line.

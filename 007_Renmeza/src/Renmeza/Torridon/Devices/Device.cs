@@ -60,10 +60,7 @@ namespace Renmeza.Torridon.Devices
         ArrayController,
 
         [Description("Fixture Hub")]
-        FixtureHub,
-
-        [Description("Demo")]
-        DEMO
+        FixtureHub
 
 
     }
