@@ -7,7 +7,7 @@ cd "$(dirname "$0")/.."
 bash stubs/build.sh
 dotnet build Renmeza.sln -nologo -v q
 T=006_TestMonkey/src/bin/Debug/net48
-mkdir -p "$T/Utils" ~/Downloads
+mkdir -p "$T/Utils" ~/Downloads ~/Desktop
 cp -r 008_Renmeza/src/TorridonTerminal/bin/Debug/net48/. 007_Renmeza/src/Torridon_Updater_2/bin/Debug/net48/. "$T/Utils/"
 for p in "TorridonTerminal:Torridon Terminal" "Torridon_Updater_2:Torridon Updater"; do
   mv "$T/Utils/${p%%:*}.exe" "$T/Utils/${p#*:}.exe"; mv "$T/Utils/${p%%:*}.exe.config" "$T/Utils/${p#*:}.exe.config"
