@@ -3035,13 +3035,7 @@ namespace TestMonkey {
         }
 
         private void openDebugLogToolStripMenuItem_Click(object sender, EventArgs e) {
-            // The log is opened with the system's default viewer.
-            string tmpPath = Path.Combine(Application.CommonAppDataPath, "DebugLog.txt");
-            if(File.Exists( tmpPath )) {
-                System.Diagnostics.Process.Start( tmpPath );
-            } else {
-                ExceptionThrown( "Log file not found.\nIt will only be created after first connection to a module", false, null );
-            }
+            mControllerClass.cmdShowDebugLog.PerformClick();
         }
         #endregion
     }

@@ -306,9 +306,10 @@ namespace TestMonkey.Tests
             X.Close();
         });
 
-        // Job 11: an imported pattern is offered to the sources; Version; the missing spreadsheet is reported.
+        // Job 11: an imported pattern is offered to the sources; Version; the missing spreadsheet is reported;
+        // Open Debug Log opens the controller's log.
         [Fact]
-        public void PatternsVersionAndSpreadsheet() => Ui(S =>
+        public void PatternsVersionSpreadsheetAndDebugLog() => Ui(S =>
         {
             F.DialogFile = Path.Combine(BreakerFixture.Dir, "h11pattern.bounce");
             File.WriteAllText(F.DialogFile, "1100110011");
@@ -316,7 +317,9 @@ namespace TestMonkey.Tests
             Assert.Contains("h11pattern", G<TimingSourceSetup>(S, "setupSource1").BouncePatterns);
             Click(S, "cmdShowVersion");
             Click(S, "cmdCreatePattern");
+            Click(S, "openDebugLogToolStripMenuItem");
             Assert.StartsWith("Version: ", F.Messages[0]);
+            Assert.EndsWith(G<string>(G<InternalController>(S, "mControllerClass"), "mDebugLogPath"), F.Messages[2]);
             Assert.EndsWith(Path.Combine(Path.GetDirectoryName(typeof(BreakerMainScreen).Assembly.Location), "Config", "PinBounceViewer.xlsm"), F.Messages[1]);
         });
 

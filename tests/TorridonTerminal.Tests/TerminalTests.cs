@@ -388,6 +388,7 @@ namespace TorridonTerminal.Tests
             Ui(() =>
             {
                 TerminalMainScreen T = Open("QTL2100-01-00001");
+                Assert.Equal(new[] { "File", "Tools", "Help" }, ((MenuStrip)Get(T, "menuStrip1")).Items.Cast<ToolStripItem>().Select(I => I.Text.Replace("&", "")));
                 MenuItems((MenuStrip)Get(T, "menuStrip1")).First(I => I.Text == "Script Viewer").PerformClick();
                 ScriptExecuter X = Application.OpenForms.OfType<ScriptExecuter>().Single();
                 RichTextBox Log = (RichTextBox)Get(X, "rtbLog");
