@@ -61,13 +61,14 @@ namespace TestMonkey.Tests
                 mAnswer = new System.Windows.Forms.Timer { Interval = 100 };
                 mAnswer.Tick += AnswerDialogs;
                 mAnswer.Start();
-                A = Open("QTL2100-01-00071");
-                B = Open("QTL2100-01-00072");
+                A = Open<BreakerMainScreen>(C, "QTL2100-01-00071");
+                B = Open<BreakerMainScreen>(C, "QTL2100-01-00072");
                 OpenMessages = Messages.ToList();
             });
         }
 
-        BreakerMainScreen Open(string Serial)
+        /// <summary>Connects to a device from C's selector, as a user's Connect does, and returns its screen.</summary>
+        public static T Open<T>(InternalController C, string Serial) where T : AbstractMainScreen
         {
             C.SelectionScreen.Show();
             TreeGridView grid = (TreeGridView)Get(C.SelectionScreen, "listPhysicalDevices");
@@ -76,7 +77,7 @@ namespace TestMonkey.Tests
             grid.ClearSelection();
             row().Selected = true;
             Call(C.SelectionScreen, "bConnect_Click", null, null);
-            return Application.OpenForms.OfType<BreakerMainScreen>().Single(S => S.Module.Device.IdentityInfo.PrimarySerialNumber == Serial);
+            return Application.OpenForms.OfType<T>().Single(S => S.Module.Device.IdentityInfo.PrimarySerialNumber == Serial);
         }
 
         void AnswerDialogs(object sender, EventArgs e)

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Renmeza.Controls.TreeGrid;
-using Renmeza.Torridon.Devices;
 using Xunit;
 
 namespace TestMonkey.Tests
@@ -30,14 +28,7 @@ namespace TestMonkey.Tests
                 {
                     InternalController C = BreakerFixture.NewController();
                     C.SelectionScreen.SoftwareChecked = DateTime.Now;
-                    C.SelectionScreen.Show();
-                    TreeGridView grid = (TreeGridView)BreakerFixture.Get(C.SelectionScreen, "listPhysicalDevices");
-                    Func<DataGridViewRow> row = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(R => R.Tag is AttachedDevice && ((AttachedDevice)R.Tag).IdentityInfo.PrimarySerialNumber == "QTL2200-01-00091");
-                    Assert.True(BreakerFixture.Until(() => row() != null));
-                    grid.ClearSelection();
-                    row().Selected = true;
-                    BreakerFixture.Call(C.SelectionScreen, "bConnect_Click", null, null);
-                    MuxMainScreen S = Application.OpenForms.OfType<MuxMainScreen>().Single();
+                    MuxMainScreen S = BreakerFixture.Open<MuxMainScreen>(C, "QTL2200-01-00091");
                     MuxConnectionDisplay D = (MuxConnectionDisplay)BreakerFixture.Get(S, "displayConnections");
                     D.Refresh();
                     Assert.True(BreakerFixture.Until(() => D.PortTextColors != null));

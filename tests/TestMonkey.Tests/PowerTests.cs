@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Renmeza.Controls.TreeGrid;
-using Renmeza.Torridon.Devices;
 using Renmeza.Torridon.StandardModules;
 using Xunit;
 
@@ -36,17 +34,10 @@ namespace TestMonkey.Tests
             {
                 C = BreakerFixture.NewController();
                 C.SelectionScreen.SoftwareChecked = DateTime.Now;
-                C.SelectionScreen.Show();
                 mAnswer = new Timer { Interval = 100 };
                 mAnswer.Tick += (o, e) => Application.OpenForms.Cast<Form>().Where(F => F.Modal).ToList().ForEach(F => F.DialogResult = DialogResult.Yes);
                 mAnswer.Start();
-                TreeGridView grid = (TreeGridView)BreakerFixture.Get(C.SelectionScreen, "listPhysicalDevices");
-                Func<DataGridViewRow> row = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(R => R.Tag is AttachedDevice && ((AttachedDevice)R.Tag).IdentityInfo.PrimarySerialNumber == "QTL2300-01-00081");
-                Assert.True(BreakerFixture.Until(() => row() != null));
-                grid.ClearSelection();
-                row().Selected = true;
-                BreakerFixture.Call(C.SelectionScreen, "bConnect_Click", null, null);
-                S = Application.OpenForms.OfType<PowerMainScreen>().Single();
+                S = BreakerFixture.Open<PowerMainScreen>(C, "QTL2300-01-00081");
             });
         }
 
