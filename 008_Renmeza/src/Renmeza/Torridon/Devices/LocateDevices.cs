@@ -5317,6 +5317,12 @@ namespace Renmeza.Torridon.Devices
                 Trace.TraceInformation("LocateDevices.UdpPacketRecieved: Exception: " + NREx.Message);
                 return;
             }
+            catch (SocketException SEx)
+            {
+                // Mono completes the receive of a closed socket with "interrupted" instead.
+                Trace.TraceInformation("LocateDevices.UdpPacketRecieved: Exception: " + SEx.Message);
+                return;
+            }
             finally
             {
                 mUdpPacketsBeingProcessed--;
