@@ -239,6 +239,9 @@ namespace TorridonTerminal.Tests
                 Assert.NotNull(Row("QTL2200-01-00001"));
                 Call(S, "this_KeyDown", S, new KeyEventArgs(Keys.F5));
                 Assert.True(Until(() => Row("QTL2400-01-00001") != null));
+                // An address search started during a scan would outlive StopScans, and then block on
+                // the lock tables that the next test's controller resets.
+                Assert.True(Until(() => ((LocateDevices)Get(C, "mDevLocator")).GetStatusOfScan() == ScanStautus.Stopped));
                 ((TextBox)Get(S, "tbIpAddress")).Text = "127.0.0.2, 3,9";
                 Call(S, "tbIpAddress_KeyDown", null, new KeyEventArgs(Keys.Return));
                 Assert.True(Until(() => Messages.Count > 0));
