@@ -5319,7 +5319,7 @@ namespace Renmeza.Torridon.Devices
             }
             catch (SocketException SEx)
             {
-                // Mono completes the receive of a closed socket with "interrupted" instead.
+                // Mono completes the receive of a closed socket with "interrupted", not ObjectDisposedException.
                 Trace.TraceInformation("LocateDevices.UdpPacketRecieved: Exception: " + SEx.Message);
                 return;
             }
