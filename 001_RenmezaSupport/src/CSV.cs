@@ -39,7 +39,7 @@ namespace Renmeza.Support
                 for (int i = 0; i < ReadLine.Length; i++)
                 {
 
-                    if (ReadLine[i] == '\\' && !SkipThisIteration)
+                    if (ReadLine[i] == '\\')
                     {
                         SkipThisIteration = true;
                         i++;
@@ -62,7 +62,7 @@ namespace Renmeza.Support
                     }
 
                     // A comma inside quotes is kept as part of the current chunk.
-                    if (ReadLine[i] == ',' && !InsideQuote)
+                    if (ReadLine[i] == ',' && !InsideQuote && !SkipThisIteration)
                     {
                         string chunk;
 
@@ -71,9 +71,9 @@ namespace Renmeza.Support
                         if (checkforquote)
                         {
                             charcount = i - startpos;
-                            // This end position is one past the comma, unlike the unquoted branch;
+                            // This end position is the comma, as in the unquoted branch;
                             // it only feeds the check after the loop.
-                            endOfwordPos = startpos + 1 + charcount;
+                            endOfwordPos = startpos + charcount;
                             chunk = ReadLine.Substring(startpos, charcount).Trim();
 
                             // Removing a quote shifts the rest left, so j steps back to re-examine
@@ -187,7 +187,7 @@ namespace Renmeza.Support
             {
                 for (int i = 0; i < ReadLine.Length; i++)
                 {
-                    if (ReadLine[i] == '\\' && !SkipThisIteration)
+                    if (ReadLine[i] == '\\')
                     {
                         SkipThisIteration = true;
 
@@ -208,7 +208,7 @@ namespace Renmeza.Support
                         checkforquote = true;
                     }
 
-                    if (ReadLine[i] == ',' && !InsideQuote)
+                    if (ReadLine[i] == ',' && !InsideQuote && !SkipThisIteration)
                     {
                         string chunk;
 
@@ -219,7 +219,7 @@ namespace Renmeza.Support
                             LastWasBackslash = false;
 
                             charcount = i - startpos;
-                            endOfwordPos = startpos + 1 + charcount;
+                            endOfwordPos = startpos + charcount;
                             chunk = ReadLine.Substring(startpos, charcount).Trim();
 
                             for (int j = 0; j < chunk.Length; j++)
