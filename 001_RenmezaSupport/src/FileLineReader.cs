@@ -58,12 +58,16 @@ namespace Renmeza.Support
                 // Reads one byte as one char, so multi-byte UTF-8 text is not decoded into its
                 // characters.
                 char B = (char)mInFile.ReadByte();
-                // '\r' ends the line; a '\n' is skipped, including one left at the start of the
-                // next read after "\r\n".
+                // '\r' ends the line; a '\n' ends a non-empty line and is otherwise skipped,
+                // including one left at the start of the next read after "\r\n".
                 if (B == '\r') // windows line ending
                     break;
                 else if (B == '\n') // unix line ending
+                {
+                    if (ReadString.Length > 0)
+                        break;
                     continue;
+                }
                 else
                     ReadString += B;
             }
