@@ -72,6 +72,7 @@ namespace Renmeza.Torridon.Controls
                         mAction = MouseAction.Select;
                         mDragPoint = new DragDetails();
                         mDragPoint.Type = DragPointType.TimeSelection;
+                        mTimeSelEnd = mTimeSelStart;
                         break;
                 }
             }
