@@ -116,7 +116,7 @@ namespace Renmeza.Torridon.Controls
 				if (s.Contains("."))
 				{
 					// Decimal input is rounded half up, for example "2.5ms" gives 2500000.
-					value = (long)((Convert.ToDouble(s) * factor) + 0.5d);
+					value = (long)((Convert.ToDouble(s, System.Globalization.CultureInfo.InvariantCulture) * factor) + 0.5d);
 				}
 				else
 				{
@@ -133,6 +133,14 @@ namespace Renmeza.Torridon.Controls
 			if (!error)
 			{
 				mTime = value;
+				if (mTime < mMinimum)
+				{
+					mTime = mMinimum;
+				}
+				if (mTime > mMaximim)
+				{
+					mTime = mMaximim;
+				}
 				DisplayTime();
 				BackColor = Color.White;
 				return true;
