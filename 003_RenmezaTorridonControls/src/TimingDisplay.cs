@@ -602,7 +602,7 @@ namespace Renmeza.Torridon.Controls {
 
                         TimeB = TimeA + LowTime;
 
-                        if (TimeB >= StopTime) {
+                        if ((TimeB >= StopTime) || (LowTime + HighTime == 0)) {
                             TimeB = StopTime;
                             Exit = true;
                         }
@@ -1117,6 +1117,11 @@ namespace Renmeza.Torridon.Controls {
             Point MousePoint;
             int SourceNum = -1;
 
+            if (mSources == null) {
+                base.OnMouseMove(e);
+                return;
+            }
+
             MousePoint = e.Location;
 
             MousePoint = DPtoLP(MousePoint);
@@ -1349,7 +1354,7 @@ namespace Renmeza.Torridon.Controls {
 
         private void ScrollH_Scroll(object sender, ScrollEventArgs e) {
             // Scroll bar values are µs.
-            this.MoveViewTime(ScrollH.Value * 1000);
+            this.MoveViewTime(ScrollH.Value * 1000L);
         }
 
 
