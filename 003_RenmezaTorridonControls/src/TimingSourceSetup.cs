@@ -286,14 +286,14 @@ namespace Renmeza.Torridon.Controls
                     mSource.PinBounceMode = TimingSource.BouncePatternType.Simple;
                     // A bounce mode never keeps a zero length. SourcePresentSetup would otherwise
                     // show it as None on the next refresh.
-                    if (mSource.BounceLength.ToLongTime(TimeUnit.uS) == 0)
+                    if (mSource.BounceLength.TimeVal <= 0)
                         mSource.BounceLength.SetTime(1, TimeUnit.mS);
 
                 }
                 else if (comboMode.Text == "User")
                 {
                     mSource.PinBounceMode = TimingSource.BouncePatternType.User;
-                    if (mSource.BounceLength.ToLongTime(TimeUnit.uS) == 0)
+                    if (mSource.BounceLength.TimeVal <= 0)
                         mSource.BounceLength.SetTime(1, TimeUnit.mS);
                     if (mSource.CustomPattern == null)
                         mSource.CustomPattern = new bool[112];
