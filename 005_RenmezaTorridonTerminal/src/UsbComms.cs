@@ -96,11 +96,11 @@ namespace Renmeza.Torridon.Terminal
                             }
                             //read the length, ignoring the top 2 bytes, which contain total length
                             //which we already checked
-                            if (length < mUsbDevice.MaxOutPacketSize - 1)
+                            if (length < mUsbDevice.MaxOutPacketSize - offset)
                             {
-                                // The whole packet after the header is queued, including any bytes
-                                // past the stated length, so padding reaches the queue too.
-                                for (int i = offset; i < inputBytes.Length; i++)
+                                // Only the bytes within the stated length are queued, so padding
+                                // after them is left out.
+                                for (int i = offset; i < inputBytes.Length && i < offset + length; i++)
                                 {
                                     thisCommand.BinaryQueue.Enqueue(inputBytes[i]);
                                 }
@@ -236,9 +236,9 @@ namespace Renmeza.Torridon.Terminal
 
                             //read the length, ignoring the top 2 bytes, which contain total length
                             //which we already checked
-                            if (length < mUsbDevice.MaxOutPacketSize - 1)
+                            if (length < mUsbDevice.MaxOutPacketSize - offset)
                             {
-                                for (int i = offset; i < inputBytes.Length; i++)
+                                for (int i = offset; i < inputBytes.Length && i < offset + length; i++)
                                 {
                                     thisCommand.BinaryQueue.Enqueue(inputBytes[i]);
                                     totalResponseLen++;
@@ -289,8 +289,7 @@ namespace Renmeza.Torridon.Terminal
                 System.Threading.Thread.Sleep(30);
                 thisCommand.ResponseComplete = true;
 
-                // The count includes padding past the stated length in each packet, so it can
-                // exceed the real payload size.
+                // The count is the number of payload bytes queued after the header-width marker.
                 Trace.TraceInformation("TOTAL-BIN-BYTES: " + totalResponseLen.ToString());
             }
         }
@@ -401,9 +400,10 @@ namespace Renmeza.Torridon.Terminal
             }
             catch (Exception ex)
             {
-                // Unlike the binary readers, other exceptions are rethrown here on the background
-                // thread; finally still marks the response complete first.
-                throw new Exception("Unexpected exception: " + ex.Message);
+                // As in the binary readers, other exceptions are recorded as an error on the
+                // command; finally still marks the response complete.
+                thisCommand.Error = "UNKNOWN";
+                mLastErrors.Add("Unexpected exception: " + ex.Message);
             }
             finally
             {
