@@ -797,7 +797,7 @@ namespace TestMonkey
                             Config.ToStringMode = 1;
 
                             //Find the device with the same part number as this one
-                            int DevIndex = PartNumbers.IndexOf(Config.ToString(0));
+                            int DevIndex = PartNumbers.IndexOf(Config.ToString(j));
 
                             //If its a new device, set up the config details
                             if (DevIndex == -1)
@@ -923,7 +923,12 @@ namespace TestMonkey
                 splashScreen.Close();
 
                 if (!regDeviceRes)
-                { return;  }                
+                {
+                    this.mSelectionScreen.BringToFront();
+                    this.mSelectionScreen.LoadPhysicalDeviceList();
+                    this.mRescanOnChange = true;
+                    return;
+                }
             }
 
             try

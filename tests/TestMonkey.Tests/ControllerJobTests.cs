@@ -113,14 +113,17 @@ namespace TestMonkey.Tests
         {
             string root = AppDomain.CurrentDomain.BaseDirectory, copy = Path.Combine(Application.CommonAppDataPath, "h15.qfg");
             sDialogFile = Path.Combine(Path.GetTempPath(), "h15.qfg");
-            File.WriteAllText(sDialogFile, File.ReadAllText(Path.Combine(root, "Config", "TorridonMux.qfg")).Replace("QTL2200-01", "QTL2290-01"));
+            File.WriteAllText(sDialogFile, File.ReadAllText(Path.Combine(root, "Config", "TorridonMux.qfg")).Replace("QTL2200-01", "QTL2290-01,QTL2291-01"));
             File.Delete(copy);
             try
             {
                 Click(C, "cmdImportConfig");
                 Assert.Equal("1 Config files were successfully added", M.Single());
                 Assert.True(File.Exists(copy));
-                Assert.Contains(((DataGridView)G(C.SelectionScreen, "listDemoDevices")).Rows.Cast<DataGridViewRow>(), R => ((AttachedDemoDevice)R.Tag).PartNumber == "QTL2290");
+                // Each part number the config lists gets its own demo entry.
+                IEnumerable<string> parts = ((DataGridView)G(C.SelectionScreen, "listDemoDevices")).Rows.Cast<DataGridViewRow>().Select(R => ((AttachedDemoDevice)R.Tag).PartNumber);
+                Assert.Contains("QTL2290", parts);
+                Assert.Contains("QTL2291", parts);
             }
             finally
             {
