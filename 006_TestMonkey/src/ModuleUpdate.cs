@@ -232,7 +232,7 @@ namespace TestMonkey
                 {
                     //for Software compliance calls, we added the subfaimly part number to the part number, the following corrects this
                     int samIndex = parts[i].IndexOf('-');
-                    string QueryString = parts[i].Substring(0, samIndex);
+                    string QueryString = samIndex >= 0 ? parts[i].Substring(0, samIndex) : parts[i];
                     HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(UpdateWebsite + QueryString);
 
                     //have to disable caching or it might give the old data after it had be uploaded
