@@ -927,6 +927,11 @@ namespace TestMonkey
             mNoZoomXStop = mXStop;
             mDataMax = (int)(mXStop * 1.2);
 
+            // The new view starts at 0, with the scroll bar moved there first so that a lower
+            // scroll maximum does not shift it.
+            mXStart = 0;
+            ScrollH.Value = 0;
+
             SetScrollBars();
             Invalidate();
         }
