@@ -821,6 +821,8 @@ namespace TestMonkey
             OpenFileDialog Open;
             StreamReader In = null;
 
+            if ((mRunThread != null) && mRunThread.IsAlive) return;
+
             Open = new OpenFileDialog();
             Open.AddExtension = true;
             Open.CheckFileExists = true;
@@ -835,10 +837,10 @@ namespace TestMonkey
             {
                 try
                 {
+                    In = new StreamReader(Open.FileName);
                     // Stops the format timer from running while the file is being read in.
                     mScriptAutoEdit = true;
                     rtbScript.Clear();
-                    In = new StreamReader(Open.FileName);
                     while(In.EndOfStream == false)
                     {
                         string NewLine = In.ReadLine();
@@ -859,6 +861,11 @@ namespace TestMonkey
                 catch
                 {
                     MessageBox.Show("Failed to load the file, check file is not locked", "Load Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                finally
+                {
+                    mScriptAutoEdit = false;
+                    if (In != null) In.Close();
                 }
             }
 
@@ -1001,6 +1008,7 @@ namespace TestMonkey
 
         private void bClearScript_Click(object sender, EventArgs e)
         {
+            if ((mRunThread != null) && mRunThread.IsAlive) return;
             rtbScript.Clear();
             mScriptExecuteLine = 0;
         }
