@@ -224,6 +224,7 @@ namespace Renmeza.JTAG
                 int dataSize;
                 if (DevIo.TorridonBin_GetDeviceRequest(out requestData, 2000) == true)
                 {
+                    timeoutCount = 0;
                     JtagReturnStatus requestStatus = RespondToRequest(DevIo, Image, requestData, out request, out sourceAddr, out dataSize);
 
                     if (requestStatus == JtagReturnStatus.Complete)
