@@ -34,7 +34,7 @@ namespace Renmeza.JTAG
                 }
 
                 FileInfo fileInfo = new FileInfo(DataFilePath);
-                FileStream fs = new FileStream(DataFilePath, FileMode.Open);
+                FileStream fs = new FileStream(DataFilePath, FileMode.Open, FileAccess.Read);
                 retVal.Data = new byte[fileInfo.Length];
                 BinaryReader br = new BinaryReader(fs);
                 // The whole file is read in one call, so files over int.MaxValue bytes cannot be
@@ -43,7 +43,7 @@ namespace Renmeza.JTAG
                 br.Close();
 
                 fileInfo = new FileInfo(AlgoFilePath);
-                fs = new FileStream(AlgoFilePath, FileMode.Open);
+                fs = new FileStream(AlgoFilePath, FileMode.Open, FileAccess.Read);
                 retVal.Algo = new byte[fileInfo.Length];
                 br = new BinaryReader(fs);
                 br.Read(retVal.Algo, 0, (int)fileInfo.Length);
