@@ -830,9 +830,9 @@ public class UsartBootLoader
 					{
 						for (var i = 0; i < 2; i++)
 						{
-							// ConfigWords is indexed by absolute address here, while ReadHEX
-							// stores it starting at offset 0.
-							DataBlock2[i] = VPic.ConfigWords[dataBlockPointer + i];
+							// ReadHEX stores ConfigWords starting at offset 0, so the index is
+							// relative to ConfigWordsStart.
+							DataBlock2[i] = VPic.ConfigWords[dataBlockPointer - (uint)VPic.ConfigWordsStart + i];
 						}
 
 						if (!UsartLib.WriteDataBlock2(dataBlockPointer, DataBlock2))
