@@ -201,6 +201,7 @@ namespace Renmeza.Torridon.Bootload.Firmware
                     case (byte)ControlChars.STX:
                     case (byte)ControlChars.ETX:
                     case (byte)ControlChars.DLE:
+                    case (byte)ControlChars.XBL:
                         {
                             DataArray[i] = (byte)ControlChars.DLE;
                             i = i + 1;
