@@ -646,9 +646,14 @@ namespace Renmeza.Torridon.Devices
                 return false;
             }
 
-            // The cast assumes a USB terminal channel. Any other channel type makes it throw
-            // InvalidCastException, which is not caught here.
-            return ((UsbComms)mTerminalComms).RunCommand_Binary(Command, (int)mUsbTimeout, out Response, ProgUpdate);
+            // Binary commands need a USB terminal channel; any other channel type returns false.
+            UsbComms lvUsbTerminal = mTerminalComms as UsbComms;
+            if (lvUsbTerminal == null)
+            {
+                return false;
+            }
+
+            return lvUsbTerminal.RunCommand_Binary(Command, (int)mUsbTimeout, out Response, ProgUpdate);
         }
 
 
@@ -698,9 +703,12 @@ namespace Renmeza.Torridon.Devices
                 mIpAddress = Connection.EthernetPath;
             }
 
-            // The link added last becomes the current target, even if a different link is open at
-            // the time.
-            DeviceTarget = Connection;
+            // The link added last becomes the current target, unless a link of a different kind is
+            // open at the time.
+            if (!mConnectionOpen || DeviceTarget == null || DeviceTarget.DeviceComms == Connection.DeviceComms)
+            {
+                DeviceTarget = Connection;
+            }
         }
 
         public void RemoveFormOfCommunication(EnumeratedDeviceTarget Connection)
