@@ -113,7 +113,16 @@ namespace Renmeza.Torridon.Devices {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            string key = null;
+            if (DeviceComms == CommsType.Tcp || DeviceComms == CommsType.Rest || DeviceComms == CommsType.Telnet)
+                key = EthernetPath;
+            else if (DeviceComms == CommsType.Usb)
+                key = UsbPath;
+            else if (DeviceComms == CommsType.Serial)
+                key = SerialPort;
+            else if (DeviceComms == CommsType.ArrayController)
+                key = Address;
+            return ((int)DeviceComms * 397) ^ (key == null ? 0 : key.GetHashCode());
         }
 
         //general device settings
