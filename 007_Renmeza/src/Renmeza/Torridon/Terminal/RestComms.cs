@@ -54,6 +54,14 @@ namespace Renmeza.Torridon.Terminal
             mSupportsStream = false;
         }
 
+        /// <summary>
+        /// Host part of the URL, with brackets around an IPv6 address
+        /// </summary>
+        private string HostForUrl()
+        {
+            return (mIpAddr != null && mIpAddr.AddressFamily == AddressFamily.InterNetworkV6) ? "[" + mIpAddr + "]" : "" + mIpAddr;
+        }
+
         private void DiscardInBuffer()
         {
         }
@@ -187,13 +195,13 @@ namespace Renmeza.Torridon.Terminal
             AsyncResponseReader asyncReader = (AsyncResponseReader)AsyncReaderObj;
 
             // Until the first data arrives, the full port timeout is allowed. After that, the
-            // whole wait is limited to 500 ms counted from the start, which can cancel a reply
-            // that has already begun after a long wait.
+            // rest of the reply is limited to 500 ms counted from when the data began.
             int timeout = (int)mTimeout;
             //Once the response has started, we dont wait for more
-            //if the total wait exceeds this period.
+            //if the wait since it started exceeds this period.
             int timeoutControlDataRecieved = 500; // ms
             int totalWait = 0;
+            int startWait = 0;
 
             try
             {
@@ -208,12 +216,13 @@ namespace Renmeza.Torridon.Terminal
                 asyncReader.CommandSent = true;
                 // The reader is passed as the user state so the progress and completion handlers
                 // can find it.
-                client.DownloadDataAsync(new Uri("http://" + mIpAddr + "/" + asyncReader.Command), asyncReader);
+                client.DownloadDataAsync(new Uri("http://" + HostForUrl() + "/" + asyncReader.Command), asyncReader);
 
                 while (!asyncReader.ResponseComplete)
                 {
                     if (asyncReader.ResponseStarted == false)
                     {
+                        startWait = totalWait;
                         //Dont begin our timeout until the response starts...
                         if (totalWait > timeout)
                         {
@@ -225,7 +234,7 @@ namespace Renmeza.Torridon.Terminal
                     }
                     else
                     {
-                        if (totalWait > timeoutControlDataRecieved)
+                        if (totalWait - startWait > timeoutControlDataRecieved)
                         {
                             client.CancelAsync();
                             break;
@@ -535,7 +544,7 @@ namespace Renmeza.Torridon.Terminal
                     Trace.TraceInformation("COMMAND: " + Command + "(REST)");
                     // The prefix is worked out again on each attempt, so an id set by the callback
                     // is used by the retry.
-                    var responseRaw = client.DownloadData("http://" + mIpAddr + "/" + getCmdPrefix() + Command);
+                    var responseRaw = client.DownloadData("http://" + HostForUrl() + "/" + getCmdPrefix() + Command);
 
                     mSyncReader.CommandSent = true;
                     mSyncReader.ResponseRecieved = true;
