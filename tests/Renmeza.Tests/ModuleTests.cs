@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Renmeza.Torridon.Devices;
 using Renmeza.Torridon.Helpers;
 using Renmeza.Torridon.StandardModules;
+using Renmeza.Torridon.Terminal;
 using Xunit;
 
 namespace Renmeza.Tests
@@ -144,6 +147,32 @@ namespace Renmeza.Tests
             Assert.Equal(1, loader.ConfigMatches);
             Assert.Null(loader.CreateModuleInterface(Device("QTL9999-01")));
             Assert.Equal(0, loader.ConfigMatches);
+        }
+
+        // A device may send its reply and its prompt in separate frames, and TCP may hand over a
+        // frame in pieces; the command still reads the whole reply.
+        [Fact]
+        public void ReplyInSeveralPiecesIsReadWhole()
+        {
+            TcpListener device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            TCPComms comms = new TCPComms("127.0.0.1", ((IPEndPoint)device.LocalEndpoint).Port, 2000);
+            Assert.True(comms.OpenPort());
+            using (Socket link = device.AcceptSocket())
+            {
+                AsyncResponseReader reader = comms.BeginTerminalCommand("ver?", ReaderType.TerminalAscii, ReaderParseMode.Default);
+                link.Receive(new byte[64]);
+                link.Send(new byte[] { 6, 0, (byte)'4', (byte)'.', (byte)'1' });
+                Thread.Sleep(200);
+                link.Send(new byte[] { (byte)'0', 13, 10 });
+                Thread.Sleep(200);
+                link.Send(new byte[] { 1, 0, (byte)'>' });
+                for (int i = 0; i < 50 && reader.GetAsyncReaderStatus() < ReaderStatus.Complete; i++) Thread.Sleep(100);
+                Assert.Null(reader.Error);
+                Assert.Equal("4.10", reader.Dequeue());
+            }
+            comms.Close();
+            device.Stop();
         }
     }
 }

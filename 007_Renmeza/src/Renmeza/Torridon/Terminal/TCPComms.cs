@@ -286,11 +286,12 @@ namespace Renmeza.Torridon.Terminal {
 
                         //Look for CR: Bind shell interfaces use CR for line endings
 
-                        tmpThisLine += ReadAllAvail();
+                        string tmpNewData = ReadAllAvail();
+                        tmpThisLine += tmpNewData;
 
                         //ReadString will return null if nothing found
 
-                        if ((tmpThisLine == null) || (tmpThisLine.Length == 0)) {
+                        if ((tmpNewData == null) || (tmpNewData.Length == 0)) {
                             // An empty poll keeps the loop waiting, but only up to the applicable
                             // limit.
                             if (tmpReader.ResponseStarted == false) {
@@ -321,9 +322,10 @@ namespace Renmeza.Torridon.Terminal {
 
                                 //Terminal should end command responses with a new line and a '>'
                                 if (charPos == -1) {
-                                    // A prompt at position 0 with no CR pending ends the read. A
-                                    // '>' anywhere else leaves the loop to wait for more data.
-                                    charPos = tmpThisLine.IndexOf('>');
+                                    // A prompt at position 0, after any leading line ends, with no
+                                    // CR pending ends the read. A '>' anywhere else leaves the
+                                    // loop to wait for more data.
+                                    charPos = tmpThisLine.TrimStart(new char[] { '\r', '\n' }).IndexOf('>');
 
                                     //Success - buffer only contained '>', remove it and return the buffer contents
                                     if (charPos == 0) {
@@ -468,14 +470,14 @@ namespace Renmeza.Torridon.Terminal {
                     // tail.
                     byte[] resultFromInstrument = new byte[bufferSize512];
 
-                    if (tcpIO.TCPRead(resultFromInstrument, 0, bufferSize512) <= 0) {
+                    // The length is the number of payload bytes TCPRead copied; the prefix was
+                    // already stripped when the packet was fetched.
+                    int tcpLength = tcpIO.TCPRead(resultFromInstrument, 0, bufferSize512);
+                    if (tcpLength <= 0) {
                         break;
                     }
 
-                    int offset = 2; // First two are TCP lenght
-                    // The length is read little-endian from the first two bytes. Example: 0x2C
-                    // 0x01 gives 300.
-                    int tcpLength = resultFromInstrument[0] + resultFromInstrument[1] * 256;
+                    int offset = 2; // Async indicator value
 
                     if (respStarted) {
                         respStarted = false;
@@ -490,7 +492,7 @@ namespace Renmeza.Torridon.Terminal {
                     if (tcpLength < bufferSize512 - 1)
                     {
                         // Partial block packet
-                        for (int i = offset; i < resultFromInstrument.Length; i++) {
+                        for (int i = 0; i < tcpLength; i++) {
                             tmpReader.BinaryQueue.Enqueue(resultFromInstrument[i]);
                         }
                         //End loop
@@ -499,7 +501,7 @@ namespace Renmeza.Torridon.Terminal {
                     }
                     else
                     {
-                        for (int i = offset; i < resultFromInstrument.Length; i++) {
+                        for (int i = 0; i < tcpLength; i++) {
                             tmpReader.BinaryQueue.Enqueue(resultFromInstrument[i]);
                         }
                     }
@@ -1010,7 +1012,7 @@ namespace Renmeza.Torridon.Terminal {
                     return 0; //No packet, error
                 }
 
-                return len;
+                return totalByteCount;
             }
 
             //-------------------------------------------------------
@@ -1044,8 +1046,12 @@ namespace Renmeza.Torridon.Terminal {
                         TCPGetPacketLen();
                     };
 
-                    if (tcpDataBuffer.len > 0) {
-                        tcpDataBuffer.idx = fmTCPPort.Read(tcpDataBuffer.buffer, 0, tcpDataBuffer.len);
+                    while (tcpDataBuffer.idx < tcpDataBuffer.len) {
+                        int readCount = fmTCPPort.Read(tcpDataBuffer.buffer, tcpDataBuffer.idx, tcpDataBuffer.len - tcpDataBuffer.idx);
+                        if (readCount <= 0) {
+                            break;
+                        }
+                        tcpDataBuffer.idx += readCount;
                     }
 
 
