@@ -257,11 +257,12 @@ namespace Renmeza.Torridon.Terminal
                     while (AwaitingMoreData)
                     {
                         //Attempt to read the message
+                        int PreviousLength = ReadStr.Length;
                         ReadStr += ReadAllAvail();
                         // The buffer is split at '\r'. Each complete line is trimmed and queued.
                         // The loop ends once the text left over starts with the '>' prompt,
                         // ignoring CR and LF.
-                        if (ReadStr != null && ReadStr.Length > 0)
+                        if (ReadStr != null && ReadStr.Length > PreviousLength)
                         {
                             TimeWithoutData = 0;
                             lastCRoffset = ReadStr.IndexOf('\r');   //Start of first character after CR
@@ -279,7 +280,7 @@ namespace Renmeza.Torridon.Terminal
                                     {
                                         AwaitingMoreData = false;
                                         //First non-blank line string (before CR)
-                                        string NextString = ReadStr.Substring(0, lastCRoffset - 1);
+                                        string NextString = ReadStr.Substring(0, lastCRoffset);
                                         NextString = NextString.Trim();
                                         NextString = NextString.Trim(new char[] { '\r', '\n' });
 
@@ -498,6 +499,7 @@ namespace Renmeza.Torridon.Terminal
                     else
                     {
                         mSocket.Close();
+                        Success = false;
                         mLastErrors.Add("ERROR: Timed out while opening socket");
                     }
                 }
