@@ -142,6 +142,7 @@ namespace Renmeza.Torridon.Terminal
                     while (AwaitingMoreData)
                     {
                         //Attempt to read the message
+                        int PreviousLength = ReadStr.Length;
                         ReadStr += mSerialPort.ReadExisting();
                         if (mIgnoreNulls)
                         {
@@ -150,7 +151,7 @@ namespace Renmeza.Torridon.Terminal
                             ReadStr = ReadStr.Replace("\0", "");
                         }
                         //no data yet - see if we should be waiting
-                        if (ReadStr == null || ReadStr.Length == 0)
+                        if (ReadStr == null || ReadStr.Length == PreviousLength)
                         {
                             if (!Handle.ResponseStarted)
                             {
@@ -193,7 +194,7 @@ namespace Renmeza.Torridon.Terminal
                                     {
                                         AwaitingMoreData = false;
                                         //First non-blank line string (before CR)
-                                        string NextString = ReadStr.Substring(0, lastCRoffset - 1);
+                                        string NextString = ReadStr.Substring(0, lastCRoffset);
                                         NextString = NextString.Trim();
                                         NextString = NextString.Trim(new char[] { '\r', '\n' });
 
