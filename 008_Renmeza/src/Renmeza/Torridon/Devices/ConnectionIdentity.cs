@@ -94,13 +94,13 @@ namespace Renmeza.Torridon.Devices
                     }
                     return false;
                 case EnumeratedDeviceTarget.CommsType.ArrayController:
-                    if (ArrayPort.Equals(CompareTo.ArrayPort) && mControllerIdentity.Equals(CompareTo.mControllerIdentity))
+                    if (ArrayPort.Equals(CompareTo.ArrayPort) && mControllerIdentity != null && mControllerIdentity.Equals(CompareTo.mControllerIdentity))
                     {
                         return true;
                     }
                     return false;
                 case EnumeratedDeviceTarget.CommsType.FixtureHub:
-                    if (mFixtureHubIdentity.Equals(CompareTo.mFixtureHubIdentity))
+                    if (mFixtureHubIdentity != null && mFixtureHubIdentity.Equals(CompareTo.mFixtureHubIdentity))
                     {
                         return true;
                     }
@@ -159,8 +159,8 @@ namespace Renmeza.Torridon.Devices
             }
         }
         /// <summary>
-        /// Returns false only when every string field and the controller identity are equal. The
-        /// fixture hub identity is not part of this comparison.
+        /// Returns the opposite of the equality operator, so a single shared, non-empty field
+        /// makes two identities not unequal.
         /// </summary>
         public static bool operator !=(ConnectionIdentity Identity1, ConnectionIdentity Identity2)
         {
@@ -172,12 +172,7 @@ namespace Renmeza.Torridon.Devices
             {
                 return true;
             }
-            if (Identity1.MacAddress == Identity2.MacAddress &&
-                Identity1.UsbPort == Identity2.UsbPort &&
-                Identity1.SerialPort == Identity2.SerialPort &&
-                Identity1.IpAddress == Identity2.IpAddress &&
-                Identity1.ArrayPort == Identity2.ArrayPort &&
-                Identity1.mControllerIdentity == Identity2.mControllerIdentity)
+            if (Identity1 == Identity2)
             {
                 return false;
             }
