@@ -1941,11 +1941,11 @@ namespace Renmeza.Torridon.Devices
 
                 // This worker waits for the timer thread to merge each child, so the found-devices
                 // timer must be running during a sub-device scan.
-                while (!mAttachedDevices.Contains(Device))
+                while (!mAttachedDevices.Contains(Device) && (mFoundDevices.Contains(Device) || mDeviceBeingProcessed))
                     Thread.Sleep(50);
             }
 
-            // Set only after every child is in the attached list.
+            // Set only after the timer thread has handled every child.
             Controller.HasBeenScannedForSubDevices = true;
         }
 
@@ -3657,7 +3657,7 @@ namespace Renmeza.Torridon.Devices
 
                 if (DataLength > 0)
                 {
-                    StrData = IdentityStr.Substring(0, 16);
+                    StrData = IdentityStr.Substring(0, DataLength);
 
                     if (StrData[0] != '\0' && StrData.Trim().Length > 0)
                     {
@@ -3701,7 +3701,7 @@ namespace Renmeza.Torridon.Devices
                 }
 
                 //If we find the 'QTLXXXX-XXXX' part number in the following block, use that instead...
-                String IE = IdentityStr.Substring(0, 16).Trim();
+                String IE = IdentityStr.Substring(0, Math.Min(16, IdentityStr.Length)).Trim();
                 if(IE.Length > 0 && IE[0] != '\0')
                 {
                     int i = IE.LastIndexOf('-');
@@ -4408,22 +4408,22 @@ namespace Renmeza.Torridon.Devices
             {
                 if (mUdp.UdpClient == null)
                 {
-                    EthernetDevice = LocateUdpDevice(AbsoluteAddress);
+                    AttachedDevice UdpDevice = LocateUdpDevice(AbsoluteAddress);
 
-                    if (EthernetDevice != null)
-                        return EthernetDevice;
+                    if (UdpDevice != null)
+                        return UdpDevice;
 
                     Trace.TraceInformation("LocateDevices.LocateEthernetDevice: No UDP response: " + AbsoluteAddress.ToString());
                 }
             }
 
             // Without cached connection types every type in mConnectionPreferenceOrder is probed,
-            // so that order must be set before an address is scanned.
+            // or every ethernet type when no order has been set.
             if (Info.Connections.Count < 1)
             {
                 List<EnumeratedDeviceTarget.CommsType> Connections = new List<EnumeratedDeviceTarget.CommsType>();
                 
-                foreach (EnumeratedDeviceTarget.CommsType ConnectionDestination in mConnectionPreferenceOrder)
+                foreach (EnumeratedDeviceTarget.CommsType ConnectionDestination in mConnectionPreferenceOrder ?? new EnumeratedDeviceTarget.CommsType[] { EnumeratedDeviceTarget.CommsType.Tcp, EnumeratedDeviceTarget.CommsType.Rest, EnumeratedDeviceTarget.CommsType.Telnet })
                 {
                     // After the first transport answers, the rest are only checked through
                     // ConnectionExists instead of opening their own probe.
@@ -5427,9 +5427,12 @@ namespace Renmeza.Torridon.Devices
             if (ScanComplete == null)
                 return;
 
-            // A single BeginInvoke is allowed only for one subscriber; with several handlers the
-            // delegate throws.
-            DeviceConnectionHandler.BeginInvoke(this, e, null, null);
+            // Each subscriber is invoked separately, as BeginInvoke allows only one target.
+            Delegate[] CopiedHandlers = DeviceConnectionHandler.GetInvocationList();
+            for (int i = 0; i < CopiedHandlers.Length; i++)
+            {
+                ((EventHandler)CopiedHandlers[i]).BeginInvoke(this, e, null, null);
+            }
         }
     }
 }
