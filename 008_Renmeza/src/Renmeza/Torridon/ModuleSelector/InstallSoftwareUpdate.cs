@@ -25,6 +25,7 @@ namespace Renmeza.Torridon.ModuleSelector
             mHandler = Handler;
             mDownload = new DownloadInfo() { DownloadComplete = false };
             mProgressForm = new UpdateInstallerProgress(Install, Abort);
+            IntPtr FormHandle = mProgressForm.Handle;
             mDownloadFailAction = DownloadFailAction;
         }
 
@@ -173,7 +174,7 @@ namespace Renmeza.Torridon.ModuleSelector
             }
 
 
-            ProgressForm.Show();
+            ProgressForm.Invoke(new MethodInvoker(ProgressForm.Show));
 
             if (TargetUrl == null)
             {
@@ -187,7 +188,7 @@ namespace Renmeza.Torridon.ModuleSelector
                     Progress.FileName = TargetDownloadFileName;
                     Progress.FileNum = 1;
                     Progress.Progress = 0;
-                    ProgressForm.BringToFront();
+                    ProgressForm.Invoke(new MethodInvoker(ProgressForm.BringToFront));
                     ProgressForm.UpdateDownloadProgress(Progress);
                     DownloadComplete = false;
                     Client.DownloadFileAsync(new Uri(TargetUrl), Path.Combine(TargetDownloadDirectory, TargetDownloadFileName));
