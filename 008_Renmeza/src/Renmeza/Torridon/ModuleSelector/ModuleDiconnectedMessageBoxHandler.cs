@@ -31,6 +31,7 @@ namespace Renmeza.Torridon.ModuleSelector
         #region ShowException Function
         public void ShowException(Form Owner, String Message, String Title, ModuleDisconnectedButtons ButtonOptions)
         {
+            ModuleDiconnectedMessageBox MessageBox;
             lock (ThreadLock)
             {
                 // An owner already showing a prompt has it disposed and unregistered first, so the
@@ -55,7 +56,7 @@ namespace Renmeza.Torridon.ModuleSelector
                     
                 }
                 
-                ModuleDiconnectedMessageBox MessageBox = new ModuleDiconnectedMessageBox(Owner, Message, Title, ButtonOptions);
+                MessageBox = new ModuleDiconnectedMessageBox(Owner, Message, Title, ButtonOptions);
                 // The FormClosing handler unregisters the prompt, so a prompt that has closed is
                 // never found again by ShowException or Abort.
                 MessageBox.FormClosing += ModuleDiconnectedMessageBox_FormClosing;
@@ -64,6 +65,7 @@ namespace Renmeza.Torridon.ModuleSelector
                 MessageBox.bCancel.Click += bCancel_Click;
                 MessageBox.bCloseScreen.Click += bCloseScreen_Click;
                 mMessageBoxes.Add(Owner, MessageBox);
+            }
                 // Called from another thread, the prompt is shown modeless on the owner's thread.
                 // On the owner's own thread, ShowDialog does not return until the prompt closes.
                 if (Owner.InvokeRequired)
@@ -77,7 +79,6 @@ namespace Renmeza.Torridon.ModuleSelector
                 {
                     MessageBox.ShowDialog(Owner);
                 }
-            }
         }
 
         /// <summary>
@@ -172,7 +173,10 @@ namespace Renmeza.Torridon.ModuleSelector
         private void ModuleDiconnectedMessageBox_FormClosing(object sender, FormClosingEventArgs e)
         {
             ModuleDiconnectedMessageBox Instance = (ModuleDiconnectedMessageBox)sender;
-            mMessageBoxes.Remove(Instance.mOwner);
+            lock (ThreadLock)
+            {
+                mMessageBoxes.Remove(Instance.mOwner);
+            }
         }
         #endregion
 
