@@ -133,9 +133,10 @@ namespace Renmeza.Torridon.ModuleSelector
         private void softwareUpdatescanTimer_Tick(object sender, EventArgs e)
         {
             Trace.TraceInformation("AvailableUpdates.softwareUpdatescanTimer_Tick: Update timer scan tick");
-            mSoftwareUpdateScanTimer.Stop();
             if (mSoftwareUpdateChecker.UpdateHasBeenFound)
             {
+                mSoftwareUpdateScanTimer.Stop();
+                mScanIsUnderway = false;
                 SoftwareUpdateInfo thisUpdate = mSoftwareUpdateChecker.SoftwareUpdate;
                 if (thisUpdate.Error != null)
                 {
@@ -152,7 +153,6 @@ namespace Renmeza.Torridon.ModuleSelector
                     UpdateNotFound(thisUpdate);
                 }
             }
-            mScanIsUnderway = false;
         }
 
         private void UpdateWasFound(SoftwareUpdateInfo Update)
