@@ -270,6 +270,8 @@ namespace Renmeza.Torridon.ModuleSelector
             // wrote directly. RefreshScreen then rebuilds the current panel from the reloaded
             // values.
             Renmeza.Torridon.ModuleSelector.Properties.Settings.Default.Reload();
+            LoadConnectionPreferences();
+            LoadAliasSettings();
             RefreshScreen();
             }
 
@@ -307,15 +309,14 @@ namespace Renmeza.Torridon.ModuleSelector
             {
             if(mHasUnsavedChanges == true)
                 {
-                // Declining goes through bRevert_Click, which asks its own question before
-                // resetting anything to defaults.
+                // Declining goes through bCancel_Click, which discards the unsaved values.
                 if(MessageBox.Show("You have unsaved chages\n\nDo you wish to save these changes before exiting?","Save?", MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
                     bSave_Click(null,null);
                     }
                 else
                     {
-                    bRevert_Click(null, null);
+                    bCancel_Click(null, null);
                     }
                 }
             }
@@ -925,6 +926,11 @@ namespace Renmeza.Torridon.ModuleSelector
 
         private void bAddAlias_Click(object sender, EventArgs e)
             {
+            if (listAliasSettings.RowCount == 0)
+                {
+                listAliasSettings.Rows.Add("","");
+                return;
+                }
             DataGridViewRow lLastRow = listAliasSettings.Rows[listAliasSettings.RowCount-1];
 
             if(lLastRow.Cells[0].Value != null && lLastRow.Cells[1].Value != null && String.IsNullOrWhiteSpace(lLastRow.Cells[0].Value.ToString()) == false && String.IsNullOrWhiteSpace(lLastRow.Cells[1].Value.ToString()) == false)
@@ -936,11 +942,11 @@ namespace Renmeza.Torridon.ModuleSelector
             if (listAliasSettings.SelectedRows.Count < 1)
                 return;
 
+            string[] lTempAliases = mAliasList.Keys.ToArray();
             foreach(DataGridViewRow lRow in listAliasSettings.SelectedRows)
                 {
                 // Maps each selected row to a key by position, relying on the order
                 // RefreshAliasList used.
-                string[] lTempAliases = mAliasList.Keys.ToArray();
                 if(lRow.Index < lTempAliases.Length)
                     {
                     mAliasList.Remove(lTempAliases[lRow.Index]);
