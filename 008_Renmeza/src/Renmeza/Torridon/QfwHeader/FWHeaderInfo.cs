@@ -230,10 +230,14 @@ namespace Renmeza.Torridon.QfwHeader
                 HeaderStrings[1] = HeaderStrings[1].Trim(',');
 
                 HeaderStrings[2] = "";
-                // A null option slot or a null mOptions throws, and the catch then returns null
-                // for the whole result.
+                // Null option slots are skipped. A null mOptions throws, and the catch then
+                // returns null for the whole result.
                 foreach (OptionString Option in mOptions)
                 {
+                    if (Option == null)
+                    {
+                        continue;
+                    }
                     HeaderStrings[2] += Option.ToString() + ",";
                 }
                 HeaderStrings[2] = HeaderStrings[2].Trim(',');
