@@ -74,10 +74,10 @@ namespace Renmeza.Torridon.Terminal
                         }
 
                         //Is this the last packet in the response?
-                        if (payloadSize < mUsbDevice.MaxOutPacketSize - 1)
+                        if (payloadSize < mUsbDevice.MaxOutPacketSize - headerSize)
                         {
-                            // The whole rest of the packet is queued, not only payloadSize bytes.
-                            for (int ptr = headerSize; ptr < Response.Length; ptr++)
+                            // Only the payloadSize bytes are queued, not the padding after them.
+                            for (int ptr = headerSize; ptr < Response.Length && ptr < headerSize + payloadSize; ptr++)
                             {
                                 ParentReader.BinaryQueue.Enqueue(Response[ptr]);
                             }
@@ -204,9 +204,9 @@ namespace Renmeza.Torridon.Terminal
                         }
 
                         //Is this the last packet in the response?
-                        if (payloadSize < mUsbDevice.MaxOutPacketSize - 1)
+                        if (payloadSize < mUsbDevice.MaxOutPacketSize - headerSize)
                         {
-                            for (int ptr = headerSize; ptr < Response.Length; ptr++)
+                            for (int ptr = headerSize; ptr < Response.Length && ptr < headerSize + payloadSize; ptr++)
                             {
                                 ParentReader.BinaryQueue.Enqueue(Response[ptr]);
                                 payloadTotal += 1;
@@ -353,9 +353,10 @@ namespace Renmeza.Torridon.Terminal
             }
             catch (Exception ex)
             {
-                // Anything other than an IOException is rethrown on this reader thread. The
+                // Anything other than an IOException is reported on the reader as an error. The
                 // finally block still marks the reply complete.
-                throw new Exception("Unexpected exception: " + ex.Message);
+                ParentReader.Error = "UNKNOWN";
+                mLastErrors.Add("Unexpected exception: " + ex.Message);
             }
             finally
             {
@@ -484,6 +485,7 @@ namespace Renmeza.Torridon.Terminal
                     {
                         // If the handle is already open, the device is only locked into USB mode
                         // again.
+                        bufferSizeIs512 = (mUsbDevice.MaxOutPacketSize > 64);
                         if (mUsbDevice.commonIO.TorridonBin_LockUsbMode())
                         {
                             return true;
