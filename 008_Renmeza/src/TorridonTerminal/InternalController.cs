@@ -219,7 +219,7 @@ namespace TorridonTerminal
                 // locks are re-entrant on one thread, so this does not deadlock.
                 lock (mOpenScreensLock)
                 {
-                    foreach (TerminalMainScreen open in mOpenScreens)
+                    foreach (TerminalMainScreen open in mOpenScreens.ToArray())
                     {
                         open.Close();
                     }
