@@ -150,7 +150,7 @@ namespace TorridonTerminal
             int VPos = this.VScriptScrollPos;
             //Find position into script
             int LineStart = this.GetLineStartPos(rtbScript, Line);
-            if (LineStart == -1) return false;
+            if (LineStart == -1) { LockWindowUpdate(IntPtr.Zero); return false; }
             //Format line
             string Search = rtbScript.Lines[Line].Trim(new char[] { (' '), ('\t') });
             //Remove execute point formatting
@@ -701,6 +701,7 @@ namespace TorridonTerminal
         private void cmdLoad_Click(object sender, EventArgs e)
         {
             StreamReader Reader = null;
+            if ((mRunThread != null) && mRunThread.IsAlive) return;
             //Get import file
             OpenFileDialog OpenFile = new OpenFileDialog();
             OpenFile.AddExtension = true;
@@ -716,12 +717,12 @@ namespace TorridonTerminal
                 //Import data
                 try
                 {
+                    Reader = new StreamReader(OpenFile.FileName);
                     // Marks the load as an automatic edit so the format timer does not reformat a
                     // half-loaded script.
                     mScriptAutoEdit = true;
                     rtbScript.Clear();
                     //Read all lines
-                    Reader = new StreamReader(OpenFile.FileName);
                     while (Reader.EndOfStream == false)
                     {
                         string CurrentLine = Reader.ReadLine();
@@ -743,6 +744,12 @@ namespace TorridonTerminal
                 catch
                 {
                     MessageBox.Show("Failed to load the file, check file is not locked", "Load Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }
+                finally
+                {
+                    if (Reader != null)
+                        Reader.Close();
+                    mScriptAutoEdit = false;
                 }
             }
         }
@@ -801,7 +808,7 @@ namespace TorridonTerminal
             //Execuite the test line
             if (mDevice.ConnectionType != Device_ConnectionType.None)
             {
-                if (mScriptExecuteLine < rtbScript.Lines.Length)
+                if ((mScriptExecuteLine >= 0) && (mScriptExecuteLine < rtbScript.Lines.Length))
                 {
                     // The line text is kept before stepping, because MoveExecuteLineTo changes
                     // mScriptExecuteLine before the sync.
@@ -842,6 +849,7 @@ namespace TorridonTerminal
 
         private void bClearScript_Click(object sender, EventArgs e)
         {
+            if ((mRunThread != null) && mRunThread.IsAlive) return;
             rtbScript.Clear();
             // The execute point goes to 0, not -1, so Run on the empty box reports that there is
             // no script.
