@@ -26,7 +26,7 @@ namespace TestMonkey.Tests
     public class BreakerFixture : IDisposable
     {
         static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
-        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "h11-breaker");
+        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "testmonkey-breaker");
         readonly Process mStandIn;
         InternalController C;
         System.Windows.Forms.Timer mAnswer;
@@ -173,7 +173,7 @@ namespace TestMonkey.Tests
 
         void Ui(Action<BreakerMainScreen> Body) { BreakerFixture.Ui(() => Body(F.A)); }
 
-        // Job 1: open syncs the screen from the device; a self-test reply "OK" reports nothing.
+        // Open syncs the screen from the device; a self-test reply "OK" reports nothing.
         [Fact]
         public void OpenShowsTheDeviceState() => Ui(S =>
         {
@@ -183,7 +183,7 @@ namespace TestMonkey.Tests
             Assert.Contains("QTL2100-01-00071", S.Text);
         });
 
-        // Job 2: an edited source goes to the device.
+        // An edited source goes to the device.
         [Fact]
         public void SourceTimingIsSent() => Ui(S =>
         {
@@ -194,7 +194,7 @@ namespace TestMonkey.Tests
             Assert.Equal(new[] { "3mS", "40", "OFF" }, new[] { "delay", "bounce:duty", "enable" }.Select(P => Dev(S, "source 4:" + P + "?")));
         });
 
-        // Job 3: drive mode and group source from the grid; the grid shows NONE/HIGH/LOW and keeps its columns.
+        // Drive mode and group source from the grid; the grid shows NONE/HIGH/LOW and keeps its columns.
         [Fact]
         public void SignalGridSetsDriveAndGroupSource() => Ui(S =>
         {
@@ -209,7 +209,7 @@ namespace TestMonkey.Tests
             Assert.Equal("6", Dev(S, "signal RX1:source?"));
         });
 
-        // Job 4: pull, then three timed plug/pull cycles.
+        // Pull, then three timed plug/pull cycles.
         [Fact]
         public void PullAndCycle() => Ui(S =>
         {
@@ -223,7 +223,7 @@ namespace TestMonkey.Tests
             Assert.Equal("up", Dev(S, "run:pow?"));
         });
 
-        // Job 5: glitch length, PRBS ratio, start PRBS, stop.
+        // Glitch length, PRBS ratio, start PRBS, stop.
         [Fact]
         public void GlitchControls() => Ui(S =>
         {
@@ -237,7 +237,7 @@ namespace TestMonkey.Tests
             Assert.True(G<Button>(S, "bGlitchPrbs").Enabled);
         });
 
-        // Job 6: a trigger mode goes to the device; the status poll shows TRIGGERED.
+        // A trigger mode goes to the device; the status poll shows TRIGGERED.
         [Fact]
         public void TriggersAndStatus() => Ui(S =>
         {
@@ -249,7 +249,7 @@ namespace TestMonkey.Tests
             Dev(S, "run:status IDLE");
         });
 
-        // Job 7: measurements follow the device; the injection status is read from it.
+        // Measurements follow the device; the injection status is read from it.
         [Fact]
         public void MeasurementsAndInjection() => Ui(S =>
         {
@@ -264,7 +264,7 @@ namespace TestMonkey.Tests
             Assert.StartsWith("Mode: ON", F.Messages.Single());
         });
 
-        // Job 8: Send Full State puts the model back on the device.
+        // Send Full State puts the model back on the device.
         [Fact]
         public void SendFullState() => Ui(S =>
         {
@@ -273,7 +273,7 @@ namespace TestMonkey.Tests
             Assert.Equal("5mS", Dev(S, "source 5:delay?"));
         });
 
-        // Job 9: a saved .qbc holds the header, @GENERAL, the model's commands and the plug state last.
+        // A saved .qbc holds the header, @GENERAL, the model's commands and the plug state last.
         [Fact]
         public void SaveState() => Ui(S =>
         {
@@ -287,7 +287,7 @@ namespace TestMonkey.Tests
             Assert.Equal("run:pow " + Dev(S, "run:pow?"), lines.Last());
         });
 
-        // Job 10: the Script Viewer loads a script, steps it to the device, logs the replies and saves it.
+        // The Script Viewer loads a script, steps it to the device, logs the replies and saves it.
         [Fact]
         public void ScriptViewer() => Ui(S =>
         {
@@ -307,15 +307,15 @@ namespace TestMonkey.Tests
             X.Close();
         });
 
-        // Job 11: an imported pattern is offered to the sources; Version; the missing spreadsheet is reported;
+        // An imported pattern is offered to the sources; Version; the missing spreadsheet is reported;
         // Open Debug Log opens the controller's log.
         [Fact]
         public void PatternsVersionSpreadsheetAndDebugLog() => Ui(S =>
         {
-            F.DialogFile = Path.Combine(BreakerFixture.Dir, "h11pattern.bounce");
+            F.DialogFile = Path.Combine(BreakerFixture.Dir, "importedpattern.bounce");
             File.WriteAllText(F.DialogFile, "1100110011");
             Click(S, "cmdEditPinBounce");
-            Assert.Contains("h11pattern", G<TimingSourceSetup>(S, "setupSource1").BouncePatterns);
+            Assert.Contains("importedpattern", G<TimingSourceSetup>(S, "setupSource1").BouncePatterns);
             Click(S, "cmdShowVersion");
             Click(S, "cmdCreatePattern");
             Click(S, "openDebugLogToolStripMenuItem");

@@ -13,7 +13,7 @@ using Xunit;
 namespace TestMonkey.Tests
 {
     /// <summary>
-    /// Issue 5's jobs 1 and 3-7 through InternalController as Program starts it, on BreakerFixture's UI
+    /// The selector's jobs through InternalController as Program starts it, on BreakerFixture's UI
     /// thread; a timer answers each dialog (Yes, or the file in sDialogFile) and records its text.
     /// </summary>
     public class ControllerJobTests
@@ -95,7 +95,7 @@ namespace TestMonkey.Tests
             BreakerFixture.Call(C, "MsToolbar_ItemClicked", item.OwnerItem, new ToolStripItemClickedEventArgs(item));
         }
 
-        // Job 1: old firmware and a PoE/LAN controller's firmware are refused with their messages.
+        // Old firmware and a PoE/LAN controller's firmware are refused with their messages.
         [Fact]
         public void GatesRefuseOldFirmwareAndLanController() => Run(
             "101:breaker,serial=QTL2100-01-00101,mac=02-54-44-21-01-01,firmware=QTL2101-01,3.10 " +
@@ -107,12 +107,12 @@ namespace TestMonkey.Tests
             Assert.Empty(Application.OpenForms.OfType<AbstractMainScreen>());
         });
 
-        // Job 3: an imported config lands in the application-data folder and its part joins the demo list.
+        // An imported config lands in the application-data folder and its part joins the demo list.
         [Fact]
         public void ImportConfigAddsADemoDevice() => Run(null, (C, M) =>
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory, copy = Path.Combine(Application.CommonAppDataPath, "h15.qfg");
-            sDialogFile = Path.Combine(Path.GetTempPath(), "h15.qfg");
+            string root = AppDomain.CurrentDomain.BaseDirectory, copy = Path.Combine(Application.CommonAppDataPath, "imported.qfg");
+            sDialogFile = Path.Combine(Path.GetTempPath(), "imported.qfg");
             File.WriteAllText(sDialogFile, File.ReadAllText(Path.Combine(root, "Config", "TorridonMux.qfg")).Replace("QTL2200-01", "QTL2290-01,QTL2291-01"));
             File.Delete(copy);
             try
@@ -132,7 +132,7 @@ namespace TestMonkey.Tests
             }
         });
 
-        // Job 4: Advanced View toggles, Version and Debug log report, Settings opens once.
+        // Advanced View toggles, Version and Debug log report, Settings opens once.
         [Fact]
         public void AdvancedViewVersionDebugLogSettings() => Run(null, (C, M) =>
         {
@@ -151,7 +151,7 @@ namespace TestMonkey.Tests
             Assert.StartsWith("A Settings screen is already open", M[2]);
         });
 
-        // Job 5: with no Utils folder beside the program, Terminal and Updater report the missing file.
+        // With no Utils folder beside the program, Terminal and Updater report the missing file.
         [Fact]
         public void TerminalAndUpdaterReportTheMissingProgram() => Run(null, (C, M) =>
         {
@@ -161,7 +161,7 @@ namespace TestMonkey.Tests
             Assert.Equal(new[] { "Could not find " + Path.Combine(utils, "Torridon Terminal.exe"), "Could not find " + Path.Combine(utils, "Torridon Updater.exe") }, M.Select(S => S.Split('\n')[0]));
         });
 
-        // Job 6: a device given on the command line opens its screen when the selector starts.
+        // A device given on the command line opens its screen when the selector starts.
         [Fact]
         public void CommandLineDeviceOpensDirectly() => Run("103:breaker,serial=QTL2100-01-00103,mac=02-54-44-21-01-03", (C, M) =>
         {
@@ -171,7 +171,7 @@ namespace TestMonkey.Tests
             Assert.Empty(M);
         });
 
-        // Job 7: the stand-in stops, the disconnect dialog comes up; Reconnect after its restart goes live again.
+        // The stand-in stops, the disconnect dialog comes up; Reconnect after its restart goes live again.
         const string Spec104 = "104:breaker,serial=QTL2100-01-00104,mac=02-54-44-21-01-04";
 
         [Fact]

@@ -8,7 +8,7 @@ namespace TestMonkey.Tests
 {
     public class DemoDeviceTests
     {
-        // Issue 5 job 2: the demo list has a row per shipped config, and opening one runs its screen on the model.
+        // The demo list has a row per shipped config, and opening one runs its screen on the model.
         [Fact]
         public void DemoPowerModuleOpensOnItsModel() => BreakerFixture.Ui(() =>
         {

@@ -10,14 +10,14 @@ namespace TestMonkey.Tests
 {
     public class MuxTests
     {
-        // Issue 8 job 1: a mux module opened from the selector draws the connections the stand-in holds
+        // A mux module opened from the selector draws the connections the stand-in holds
         // (port 3 on B, where the config's demo model has none).
         [Fact]
         public void ScreenShowsTheDeviceConnections()
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "stubs", "device"))) root = Path.GetDirectoryName(root);
-            string state = Path.Combine(Path.GetTempPath(), "h13-mux.state");
+            string state = Path.Combine(Path.GetTempPath(), "mux-test.state");
             File.WriteAllText(state, File.ReadAllText(Path.Combine(root, "stubs", "device", "mux.state")).Replace("port 3:source=NONE", "port 3:source=B"));
             Process standIn = Process.Start(new ProcessStartInfo("python3", Path.Combine(root, "stubs", "device", "torridon_device.py") +
                 " 91:mux,serial=QTL2200-01-00091,mac=02-54-44-22-00-91,kind=" + state) { UseShellExecute = false, RedirectStandardOutput = true });

@@ -24,7 +24,7 @@ namespace TestMonkey.Tests
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "stubs", "device"))) root = Path.GetDirectoryName(root);
-            string state = Path.Combine(Path.GetTempPath(), "h12-power.state");
+            string state = Path.Combine(Path.GetTempPath(), "power-test.state");
             File.WriteAllText(state, File.ReadAllText(Path.Combine(root, "stubs", "device", "power.state"))
                 .Replace("12v:level=12000", "12v:level=11000").Replace("pretrigger=10", "pretrigger=25").Replace("current=500000", "current=1500000"));
             mStandIn = Process.Start(new ProcessStartInfo("python3", Path.Combine(root, "stubs", "device", "torridon_device.py") +
@@ -74,7 +74,7 @@ namespace TestMonkey.Tests
             return G<PowerPatternEditor>(S, "mOutputEditor");
         }
 
-        // Job 1: the screen shows the settings the device holds.
+        // The screen shows the settings the device holds.
         [Fact]
         public void OpenShowsTheDeviceSettings() => Ui(S =>
         {
@@ -88,7 +88,7 @@ namespace TestMonkey.Tests
             Assert.Equal("16 samples", G<ComboBox>(S, "comboAveMode").Text);
         });
 
-        // Job 2: the status timer shows the device's measurements.
+        // The status timer shows the device's measurements.
         [Fact]
         public void StatusTimerShowsMeasurements() => Ui(S =>
         {
@@ -100,7 +100,7 @@ namespace TestMonkey.Tests
             Dev(S, "port 5v:level 5000");
         });
 
-        // Job 3: Power Up and Power Down reach the device and swap the buttons.
+        // Power Up and Power Down reach the device and swap the buttons.
         [Fact]
         public void PowerUpAndDown() => Ui(S =>
         {
@@ -113,7 +113,7 @@ namespace TestMonkey.Tests
             Assert.True(G<Button>(S, "bPowerUp").Enabled && !G<Button>(S, "bPowerDown").Enabled);
         });
 
-        // Job 4: points edited in the editor are synced, repeats are sent, and Load shows the device's patterns.
+        // Points edited in the editor are synced, repeats are sent, and Load shows the device's patterns.
         [Fact]
         public void PatternEditorSyncsRepeatsAndLoads() => Ui(S =>
         {
@@ -147,7 +147,7 @@ namespace TestMonkey.Tests
         public void PatternFileRoundTrip() => Ui(S =>
         {
             PowerPatternEditor E = Editor(S);
-            string file = Path.Combine(Path.GetTempPath(), "h12.pat");
+            string file = Path.Combine(Path.GetTempPath(), "roundtrip.pat");
             G<Timer>(S, "timerStatus").Stop();
             Call(E, "bClear12v_Click");
             Call(E, "bClear5v_Click");
@@ -175,7 +175,7 @@ namespace TestMonkey.Tests
         public void MalformedPatternFileIsRefused() => Ui(S =>
         {
             PowerPatternEditor E = Editor(S);
-            string file = Path.Combine(Path.GetTempPath(), "h12-bad.pat");
+            string file = Path.Combine(Path.GetTempPath(), "malformed.pat");
             File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@12v\n1mS,high,False\n@END\n");
             Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
             File.WriteAllText(file, "#!Other.Pattern\n@12v\n1mS,100,False\n@END\n");
