@@ -856,7 +856,6 @@ namespace TestMonkey
                     labLine.Text = "Line: " + (mScriptExecuteLine + 1).ToString();
 
                     rtbScript.Refresh();
-                    mScriptAutoEdit = false;
                 }
                 catch
                 {

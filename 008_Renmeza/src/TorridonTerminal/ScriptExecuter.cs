@@ -739,7 +739,6 @@ namespace TorridonTerminal
                     // This replaces the label text that FormatScriptCursorLine just set.
                     labLine.Text = "Line: " + (mScriptExecuteLine + 1).ToString();
                     rtbScript.Refresh();
-                    mScriptAutoEdit = false;
                 }
                 catch
                 {

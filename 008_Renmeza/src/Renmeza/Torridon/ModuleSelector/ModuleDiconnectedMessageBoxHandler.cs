@@ -66,19 +66,19 @@ namespace Renmeza.Torridon.ModuleSelector
                 MessageBox.bCloseScreen.Click += bCloseScreen_Click;
                 mMessageBoxes.Add(Owner, MessageBox);
             }
-                // Called from another thread, the prompt is shown modeless on the owner's thread.
-                // On the owner's own thread, ShowDialog does not return until the prompt closes.
-                if (Owner.InvokeRequired)
+            // Called from another thread, the prompt is shown modeless on the owner's thread.
+            // On the owner's own thread, ShowDialog does not return until the prompt closes.
+            if (Owner.InvokeRequired)
+            {
+                Owner.Invoke((MethodInvoker)delegate
                 {
-                    Owner.Invoke((MethodInvoker)delegate
-                    {
-                        MessageBox.Show(Owner);
-                    });
-                }
-                else
-                {
-                    MessageBox.ShowDialog(Owner);
-                }
+                    MessageBox.Show(Owner);
+                });
+            }
+            else
+            {
+                MessageBox.ShowDialog(Owner);
+            }
         }
 
         /// <summary>
