@@ -201,7 +201,7 @@ namespace TestMonkey
                 using StreamReader reader = new StreamReader(FilePath);
                 // Lines are trimmed of spaces and commas and lowercased before any comparison, so
                 // "@END,,," reads as "@end".
-                text = reader.ReadLine().Trim(' ', ',').ToLower();
+                text = reader.ReadLine()?.Trim(' ', ',').ToLower();
 
                 if (text == "#!testmonkey.powerpattern.1")
                 {
@@ -224,7 +224,8 @@ namespace TestMonkey
 
                                     while (true)
                                     {
-                                        text = reader.ReadLine().Trim(' ', ',').ToLower();
+                                        text = reader.ReadLine()?.Trim(' ', ',').ToLower();
+                                        if (text == null) return false;
 
                                         if (text == "@end")
                                         {
@@ -275,7 +276,8 @@ namespace TestMonkey
 
                                     while (true)
                                     {
-                                        text = reader.ReadLine().Trim(' ', ',').ToLower();
+                                        text = reader.ReadLine()?.Trim(' ', ',').ToLower();
+                                        if (text == null) return false;
 
                                         if (text == "@end")
                                         {
@@ -342,7 +344,8 @@ namespace TestMonkey
                                             break;
                                         }
 
-                                        text = reader.ReadLine().Trim(' ', ',').ToLower();
+                                        text = reader.ReadLine()?.Trim(' ', ',').ToLower();
+                                        if (text == null) return false;
 
                                         if (text == "@end")
                                         {
@@ -368,8 +371,10 @@ namespace TestMonkey
                                                 // COUNT or CYCLE. If the selection changes,
                                                 // comboRunMode_SelectedIndexChanged rewrites the
                                                 // count: 1 for ONCE or COUNT, the maximum for CYCLE.
-                                                // This can replace the RepeatCount read earlier.
+                                                // A COUNT file keeps the RepeatCount read earlier.
+                                                decimal count = numericRunCount.Value;
                                                 comboRunMode.SelectedItem = text.ToUpper();
+                                                if (comboRunMode.Text == "COUNT") numericRunCount.Value = count;
                                             }
                                         }
                                     }
@@ -385,7 +390,8 @@ namespace TestMonkey
                                             break;
                                         }
 
-                                        text = reader.ReadLine().Trim(' ', ',').ToLower();
+                                        text = reader.ReadLine()?.Trim(' ', ',').ToLower();
+                                        if (text == null) return false;
 
                                         // The initial voltages are offered only after the whole
                                         // @SETUP section is read. They go to the parent's DC level
@@ -444,7 +450,8 @@ namespace TestMonkey
 
                                     while (true)
                                     {
-                                        text = reader.ReadLine().Trim(' ', ',').ToLower();
+                                        text = reader.ReadLine()?.Trim(' ', ',').ToLower();
+                                        if (text == null) return false;
 
                                         if (text == "@end")
                                         {
@@ -494,7 +501,8 @@ namespace TestMonkey
 
                                     while (true)
                                     {
-                                        text = reader.ReadLine().Trim(' ', ',').ToLower();
+                                        text = reader.ReadLine()?.Trim(' ', ',').ToLower();
+                                        if (text == null) return false;
                    
 
                                         if (text == "@end")

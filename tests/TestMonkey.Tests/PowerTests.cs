@@ -159,6 +159,7 @@ namespace TestMonkey.Tests
             Assert.True((bool)BreakerFixture.Call(E, "SaveCsvPowerPattern", file));
             Call(E, "bClear5v_Click");
             G<NumericUpDown>(E, "numericRunCount").Value = 5;
+            G<ComboBox>(E, "comboRunMode").SelectedItem = "ONCE";
             Level(S, "numeric12vDcLevel").Value = 1;
             Assert.True((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
             Assert.Equal(new[] { 1000, 2000 }, ((TorridonPowerModule)S.Module).Model_GetPort(1).OutputPattern.Select(P => P.Time));
@@ -170,7 +171,7 @@ namespace TestMonkey.Tests
             G<Timer>(S, "timerStatus").Start();
         });
 
-        // A pattern file with a bad point or an unknown header is refused.
+        // A pattern file with a bad point, an unknown header, no lines or a section without @END is refused.
         [Fact]
         public void MalformedPatternFileIsRefused() => Ui(S =>
         {
@@ -179,6 +180,10 @@ namespace TestMonkey.Tests
             File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@12v\n1mS,high,False\n@END\n");
             Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
             File.WriteAllText(file, "#!Other.Pattern\n@12v\n1mS,100,False\n@END\n");
+            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
+            File.WriteAllText(file, "");
+            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
+            File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@12v\n1mS,100,False\n");
             Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
             E.Close();
         });
