@@ -293,6 +293,14 @@ namespace TestMonkey {
         #region Sync_Displays_Methods
         private void SetupTimingPatternSources() {
             try {
+                // Each sync adds the handlers below again, so the ones of the previous sync go first.
+                displayPattern1.SettingsUpdated -= new TimingDisplay.SettingUpdated_Handler(SetupSource_SettingsUpdated);
+                setupSource1.SettingsUpdated -= new TimingSourceSetup.SettingUpdated_Handler(SetupSource_SettingsUpdated);
+                setupSource2.SettingsUpdated -= new TimingSourceSetup.SettingUpdated_Handler(SetupSource_SettingsUpdated);
+                setupSource3.SettingsUpdated -= new TimingSourceSetup.SettingUpdated_Handler(SetupSource_SettingsUpdated);
+                setupSource4.SettingsUpdated -= new TimingSourceSetup.SettingUpdated_Handler(SetupSource_SettingsUpdated);
+                setupSource5.SettingsUpdated -= new TimingSourceSetup.SettingUpdated_Handler(SetupSource_SettingsUpdated);
+                setupSource6.SettingsUpdated -= new TimingSourceSetup.SettingUpdated_Handler(SetupSource_SettingsUpdated);
                 if (SetupTimedSourceData()) {
                     // The page has six fixed setup controls. mSources[i] goes to setupSource(i+1)
                     // by position.
@@ -324,7 +332,7 @@ namespace TestMonkey {
                         setupSource5.SetCustomBounceRequest(ReturnBouncePattern);
                         setupSource6.SetCustomBounceRequest(ReturnBouncePattern);
 
-                    } else if (mSources.Count < 6 && mSources.Count > 0) {
+                    } else if (mSources.Count < 6) {
                         // With fewer than six timed sources, the unused controls are disabled.
                         displayPattern1.SetSources(mSources);
                         displayPattern1.SettingsUpdated += new TimingDisplay.SettingUpdated_Handler(SetupSource_SettingsUpdated);
@@ -2796,7 +2804,7 @@ namespace TestMonkey {
 
                             //Add the full setup information commands
                             outText = mModule.SyncToDeviceCommands(out outFile);
-                            if (outFile != null) { return; }
+                            if (outFile != null) { throw new Exception(outFile); }
 
                             //Write the setup commands
                             foreach (string line in outText) {

@@ -14,6 +14,7 @@ using Renmeza.Torridon.Controls;
 using Renmeza.Torridon.Devices;
 using Renmeza.Torridon.Helpers;
 using Renmeza.Torridon.ModuleSelector;
+using Renmeza.Torridon.StandardModules;
 using Xunit;
 
 namespace TestMonkey.Tests
@@ -183,15 +184,31 @@ namespace TestMonkey.Tests
             Assert.Contains("QTL2100-01-00071", S.Text);
         });
 
-        // An edited source goes to the device.
+        // An edited source goes to the device, once however often the screen has synced.
         [Fact]
         public void SourceTimingIsSent() => Ui(S =>
         {
+            BreakerFixture.Call(S, "mExecuteDialog_FullSync_Required");
+            Assert.Single(G<Delegate>(G<TimingSourceSetup>(S, "setupSource4"), "SettingsUpdated").GetInvocationList());
             Sources(S)[3].InitialDelay = new TimeValue(3, TimeUnit.mS);
             Sources(S)[3].BounceDutyCycle = 40;
             Sources(S)[3].Enabled = false;
             BreakerFixture.Call(S, "SetupSource_SettingsUpdated");
             Assert.Equal(new[] { "3mS", "40", "OFF" }, new[] { "delay", "bounce:duty", "enable" }.Select(P => Dev(S, "source 4:" + P + "?")));
+        });
+
+        // A module with sources but none of them timed leaves the source setups disabled.
+        [Fact]
+        public void NoTimedSourceDisablesTheSetups() => Ui(S =>
+        {
+            List<ModuleSource> model = ((TorridonBreakerModule)S.Module).Model_GetSourceData();
+            var types = model.Select(M => M.SourceType).ToList();
+            model.ForEach(M => M.SourceType = ModuleSource_Type.SOURCE_ALWAYS_ON);
+            BreakerFixture.Call(S, "SetupTimingPatternSources");
+            Assert.False(G<TimingSourceSetup>(S, "setupSource1").Enabled);
+            for (int i = 0; i < model.Count; i++) model[i].SourceType = types[i];
+            BreakerFixture.Call(S, "SetupTimingPatternSources");
+            for (int i = 1; i <= 6; i++) G<TimingSourceSetup>(S, "setupSource" + i).Enabled = true;
         });
 
         // Drive mode and group source from the grid; the grid shows NONE/HIGH/LOW and keeps its columns.
@@ -285,6 +302,13 @@ namespace TestMonkey.Tests
             Assert.Contains("DeviceNumbers=QTL2100-01", lines);
             Assert.Contains("source 6:delay 10mS", lines.SkipWhile(L => L != "@COMMANDS"));
             Assert.Equal("run:pow " + Dev(S, "run:pow?"), lines.Last());
+            ModuleSource source = ((TorridonBreakerModule)S.Module).Model_GetSourceData()[0];
+            bool[] pattern = source.BouncePattern;
+            source.BouncePattern = new bool[512];
+            File.Delete(F.DialogFile);
+            Click(S, "cmdSave");
+            source.BouncePattern = pattern;
+            Assert.Equal("Failed to save current Module state", F.Messages.Last());
         });
 
         // The Script Viewer loads a script, steps it to the device, logs the replies and saves it.
