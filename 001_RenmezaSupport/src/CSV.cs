@@ -451,9 +451,8 @@ namespace Renmeza.Support
             /// <param name="Params"></param>
             public SettingsGroup(string Params)
             {
-                // Settings is null when parsing fails, so the lookup methods below will throw
-                // instead of finding nothing.
-                Settings = ParseCsvSettingString(Params);
+                // When parsing fails the group is empty, so the lookups below find nothing.
+                Settings = ParseCsvSettingString(Params) ?? new List<StringSetting>();
             }
 
             public SettingsGroup(List<string> Params)

@@ -46,13 +46,13 @@ namespace Renmeza.Torridon.WinUsb
             public uint fmVendorId;
 
             /// <summary>
-            /// Closing only releases the file handle. The WinUSB interface handle is cleared
-            /// without being freed.
+            /// Closing frees the WinUSB interface handle, then releases the file handle.
             /// </summary>
             public override bool Close()
             {
                 try
                 {
+                    WinUsbInterface.WinUsb_Free(fWinUsbHandle);
                     if (fHandle != null)
                     {
                         if (!fHandle.IsClosed)
@@ -205,8 +205,8 @@ namespace Renmeza.Torridon.WinUsb
                 }
                 finally
                 {
-                    // On failure the file handle is closed and the WinUSB handle is freed.
-                    // fWinUsbHandle itself is not reset here.
+                    // On failure the file handle is closed and the WinUSB handle is freed and
+                    // cleared, so a later failed Open does not free it again.
                     if (lFailed)
                     {
                         if (fHandle != null)
@@ -214,6 +214,7 @@ namespace Renmeza.Torridon.WinUsb
                             if (!fHandle.IsClosed) { fHandle.Close(); }
                         }
                         WinUsbInterface.WinUsb_Free(fWinUsbHandle);
+                        fWinUsbHandle = IntPtr.Zero;
                     }
                 }
                 return !lFailed;
@@ -293,8 +294,8 @@ namespace Renmeza.Torridon.WinUsb
                 Response = null;
 
                 // The read runs only if the write succeeded, thanks to short-circuit evaluation.
-                // Response stays null when either step fails.
-                if (WriteData(Command) && ReadData(out Response))
+                // Response stays null when either step fails; an empty reply is a failure too.
+                if (WriteData(Command) && ReadData(out Response) && Response != null)
                 {
                     lReturn = true;
                 }

@@ -52,6 +52,8 @@ namespace Renmeza.Tests
             string hex = Path.Combine(dir, "fw.hex"), qfw = Path.Combine(dir, "fw.qfw");
             // Twenty records, so lines from 17 on are crypted in the package.
             var lines = new List<string>(Enumerable.Range(0, 20).Select(i => Record(0x100 + i * 16)));
+            lines.Add(":020000040030CA");
+            lines.Add(":0100000022DD");
             lines.Add(":00000001FF");
             File.WriteAllLines(hex, lines);
             Assert.True(FwQfwFile.CreateFile(hex, FWHeaderInfo.ParseRenmezaFWHeader("1,1.00,Test", "QTL0000", "CryptCode=true"), qfw));
@@ -64,6 +66,7 @@ namespace Renmeza.Tests
                 var pic = new VirtualPic(VirtualPic.TargetChipType.PIC18F4550);
                 Assert.Equal(1u, reader.ReadHEX(ref pic));
                 Assert.True(reader.IsValid);
+                Assert.Equal(new byte[] { 0x22, 0xFF }, pic.ConfigWords.Take(2));
                 images.Add(pic.ProgMem);
             }
             Assert.Equal((0x100 + 18 * 16 + 3 * 7) & 0xFF, images[0][0x100 + 18 * 16 + 3]);
@@ -81,6 +84,12 @@ namespace Renmeza.Tests
             Assert.True(v30.LessOrEqual(new FpgaVersionNumber("3")));
             Assert.False(new FpgaVersionNumber("4.0").LessOrEqual(new FpgaVersionNumber("3.99")));
             Assert.True(new FpgaVersionNumber("x").LessThan(new FpgaVersionNumber("0.0")));
+        }
+
+        [Fact]
+        public void SettingsGroupFromABadListFindsNothing()
+        {
+            Assert.Null(new Renmeza.Support.CSV.SettingsGroup("no value").GetValue("no value"));
         }
 
         [Fact]

@@ -44,14 +44,13 @@ namespace Renmeza.Torridon.Devices
         }
 
         /// <summary>
-        /// Each part is compared on its own, so 1.9 is not LessOrEqual to 2.0, because 9 is greater
-        /// than 0. LessThan does an ordered comparison instead.
+        /// An ordered comparison like LessThan, but an equal version returns true.
         /// </summary>
         public bool LessOrEqual(FpgaVersionNumber FpgaVersion)
         {
             if (this.VersionUpper <= FpgaVersion.VersionUpper)
             {
-                if (this.VersionLower <= FpgaVersion.VersionLower)
+                if (this.VersionUpper < FpgaVersion.VersionUpper || this.VersionLower <= FpgaVersion.VersionLower)
                     return true;
                 else
                     return false;

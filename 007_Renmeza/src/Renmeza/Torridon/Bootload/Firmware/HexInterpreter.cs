@@ -232,7 +232,10 @@ namespace Renmeza.Torridon.Bootload.Firmware
 											if (Pic.ConfigWords == null)
 											{
 												Pic.ConfigWords = new byte[Pic.ConfigWordsNumBytes];
-
+												for (int i = 0; i<Pic.ConfigWordsNumBytes; i++)
+												{
+													Pic.ConfigWords[i] = 0xFF;
+												}
 											}
 
 											for (int i=0; i<hLine.Length; i++)
