@@ -340,7 +340,7 @@ namespace TestMonkey
             Client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(Client_DownloadProgressChanged);
 
             WaitForDownload = true;
-            Client.DownloadFileAsync(new Uri("http://updates.example/software_update/testmonkey2/setup.exe"), TempFile + "setup.exe", FileDownloaded.InstallFile);
+            Client.DownloadFileAsync(new Uri("https://updates.example/software_update/testmonkey2/setup.exe"), TempFile + "setup.exe", FileDownloaded.InstallFile);
 
             while (WaitForDownload)
             {
@@ -353,7 +353,7 @@ namespace TestMonkey
             Dialog.SetProgress(mProgress);
 
             WaitForDownload = true;
-            Client.DownloadFileAsync(new Uri("http://updates.example/software_update/testmonkey2/TestMonkey2 Installer.msi"), TempFile + "TestMonkey2 Installer.msi", FileDownloaded.InstallFile);
+            Client.DownloadFileAsync(new Uri("https://updates.example/software_update/testmonkey2/TestMonkey2 Installer.msi"), TempFile + "TestMonkey2 Installer.msi", FileDownloaded.InstallFile);
 
 
             while (WaitForDownload)

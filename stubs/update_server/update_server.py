@@ -1,10 +1,13 @@
 #!/usr/bin/env python3
 """Stand-in for the maker's update servers; not part of the product.
 
-The programs check fixed http:// addresses for new program versions and module firmware. Runs send
-them here as to an HTTP proxy (Mono's WebRequest honours http_proxy), so the request line carries
-the code's absolute URL; only its path and query are used, the host is ignored.
-  python3 stubs/update_server/update_server.py [--port 8080] FOLDER
+The programs check fixed http:// addresses for new program versions and module firmware, and
+download new programs from https:// ones. Runs send them here as to an HTTP proxy (Mono's WebRequest
+honours http_proxy), so the request line carries the code's absolute URL; only its path and query are
+used, the host is ignored. With --tls, an https request's tunnel (CONNECT) is answered here in TLS
+with the PEM certificate and key given; start.sh makes them and adds the certificate to Mono's
+trusted roots.
+  python3 stubs/update_server/update_server.py [--port 8080] [--tls CERT KEY] FOLDER
   http_proxy=http://127.0.0.1:8080 mono Program.exe       (inside the private network namespace)
 
 Answers from FOLDER:
@@ -16,11 +19,12 @@ Answers from FOLDER:
   GET any other path -> the file FOLDER/path as it stands (e.g. software_update/terminal/
       current_version.txt, software_update/terminal/Torridon Terminal.exe), else 404.
 """
-import os, sys
+import os, ssl, sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs, unquote, quote
 
 ROOT = "."
+TLS = None
 
 
 def version_key(text):
@@ -47,6 +51,16 @@ def firmware_page(product, host):
 
 
 class Handler(BaseHTTPRequestHandler):
+    def do_CONNECT(self):
+        if TLS is None:
+            self.send_error(501)
+            return
+        self.send_response(200)
+        self.end_headers()
+        self.connection = TLS.wrap_socket(self.connection, server_side=True)
+        self.rfile, self.wfile = self.connection.makefile("rb"), self.connection.makefile("wb")
+        self.close_connection = False
+
     def do_GET(self):
         url = urlsplit(self.path)
         path = unquote(url.path)
@@ -72,6 +86,10 @@ if __name__ == "__main__":
     port = 8080
     if args[:1] == ["--port"]:
         port, args = int(args[1]), args[2:]
+    if args[:1] == ["--tls"]:
+        TLS = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+        TLS.load_cert_chain(args[1], args[2])
+        args = args[3:]
     ROOT = args[0] if args else "."
     server = ThreadingHTTPServer(("127.0.0.1", port), Handler)
     print("update stand-in on 127.0.0.1:%d serving %s" % (port, os.path.abspath(ROOT)), flush=True)

@@ -143,22 +143,22 @@ namespace Renmeza.Torridon.ModuleSelector
             switch (Application.ProductName.ToLower())
             {
                 case "testmonkey":
-                    TargetUrl = "http://updates.example/software_update/testmonkey2/setup.exe";
-                    SecondTargetUrl = "http://updates.example/software_update/testmonkey2/TestMonkey2 Installer.msi";
+                    TargetUrl = "https://updates.example/software_update/testmonkey2/setup.exe";
+                    SecondTargetUrl = "https://updates.example/software_update/testmonkey2/TestMonkey2 Installer.msi";
                     TargetDownloadDirectory = System.IO.Path.GetTempPath();
                     TargetDownloadFileName = "setup.exe";
                     CheckExeLocation = true;
                     break;
                 case "torridon updater 2":
                 case "torridon updater":
-                    TargetUrl = "http://updates.example/software_update/updater/Torridon Updater.exe";
+                    TargetUrl = "https://updates.example/software_update/updater/Torridon Updater.exe";
                     SecondTargetUrl = null;
                     TargetDownloadDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), @"Downloads");
                     TargetDownloadFileName = "Torridon Updater.exe";
                     CheckExeLocation = false;
                     break;
                 case "torridon terminal":
-                    TargetUrl = "http://updates.example/software_update/terminal/Torridon Terminal.exe";
+                    TargetUrl = "https://updates.example/software_update/terminal/Torridon Terminal.exe";
                     SecondTargetUrl = null;
                     TargetDownloadDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), @"Downloads");
                     TargetDownloadFileName = "Torridon Terminal.exe";
