@@ -361,7 +361,11 @@ namespace TestMonkey
                                                 // Setting the count fires
                                                 // numericRunCount_ValueChanged, which sends it to
                                                 // the device, since mIntSetup is not set here.
-                                                numericRunCount.Value = Convert.ToInt32(text);
+                                                if (!int.TryParse(text, out int repeats))
+                                                {
+                                                    return false;
+                                                }
+                                                numericRunCount.Value = repeats;
                                             }
                                             else if (text.ToLower().IndexOf("repeatmode=") == 0)
                                             {
@@ -427,7 +431,10 @@ namespace TestMonkey
                                             {
                                                 int val2 = text.IndexOf("=");
                                                 text = text.Substring(val2 + 1);
-                                                init12V = int.Parse(text);
+                                                if (!int.TryParse(text, out init12V))
+                                                {
+                                                    return false;
+                                                }
                                                 hasSavedOutputVoltages = true;
                                             }
 
@@ -435,7 +442,10 @@ namespace TestMonkey
                                             {
                                                 int val2 = text.IndexOf("=");
                                                 text = text.Substring(val2 + 1);
-                                                init5V = int.Parse(text);
+                                                if (!int.TryParse(text, out init5V))
+                                                {
+                                                    return false;
+                                                }
                                                 hasSavedOutputVoltages = true;
 
                                             }

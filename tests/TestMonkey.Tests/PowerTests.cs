@@ -171,7 +171,7 @@ namespace TestMonkey.Tests
             G<Timer>(S, "timerStatus").Start();
         });
 
-        // A pattern file with a bad point, an unknown header, no lines or a section without @END is refused.
+        // A pattern file with a bad point or value, an unknown header, no lines or a section without @END is refused.
         [Fact]
         public void MalformedPatternFileIsRefused() => Ui(S =>
         {
@@ -184,6 +184,10 @@ namespace TestMonkey.Tests
             File.WriteAllText(file, "");
             Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
             File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@12v\n1mS,100,False\n");
+            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
+            File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@REPEAT\nRepeatCount=many\n@END\n");
+            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
+            File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@SETUP\n12Vinit=12.5V\n@END\n");
             Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
             E.Close();
         });
