@@ -177,18 +177,12 @@ namespace TestMonkey.Tests
         {
             PowerPatternEditor E = Editor(S);
             string file = Path.Combine(Path.GetTempPath(), "malformed.pat");
-            File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@12v\n1mS,high,False\n@END\n");
-            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
-            File.WriteAllText(file, "#!Other.Pattern\n@12v\n1mS,100,False\n@END\n");
-            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
-            File.WriteAllText(file, "");
-            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
-            File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@12v\n1mS,100,False\n");
-            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
-            File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@REPEAT\nRepeatCount=many\n@END\n");
-            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
-            File.WriteAllText(file, "#!TestMonkey.PowerPattern.2\n@SETUP\n12Vinit=12.5V\n@END\n");
-            Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
+            foreach (string text in new[] { "#!TestMonkey.PowerPattern.2\n@12v\n1mS,high,False\n@END\n", "#!Other.Pattern\n@12v\n1mS,100,False\n@END\n", "",
+                "#!TestMonkey.PowerPattern.2\n@12v\n1mS,100,False\n", "#!TestMonkey.PowerPattern.2\n@REPEAT\nRepeatCount=many\n@END\n", "#!TestMonkey.PowerPattern.2\n@SETUP\n12Vinit=12.5V\n@END\n" })
+            {
+                File.WriteAllText(file, text);
+                Assert.False((bool)BreakerFixture.Call(E, "LoadCsvPowerPattern", file));
+            }
             E.Close();
         });
     }
